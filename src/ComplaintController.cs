@@ -29,7 +29,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 if (string.IsNullOrEmpty(RCInp?.UserID) || string.IsNullOrEmpty(RCInp?.IssueCategory) || string.IsNullOrEmpty(RCInp?.ShortNote) || string.IsNullOrEmpty(RCInp?.IssueDesc))
                 {
-                    return BadRequest(ModelState);
+                    return BadRequest();
                 }
 
 
@@ -82,7 +82,7 @@ namespace CylinderRegisterAPI.Controllers
                 Con.Close();
                 response.StatusCode = "MSPLS01";
                 response.TicketNumber = ex.Message;
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -104,7 +104,7 @@ namespace CylinderRegisterAPI.Controllers
             var response = new ComplaintDetailsCustomerWiseOut();
             if (string.IsNullOrEmpty(CCWI?.UserID))
             {
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             string slno = "";
             string ticketno = "";
@@ -168,7 +168,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 Con.Close();
                 response.StatusCode = "MSPLE03";
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -190,7 +190,7 @@ namespace CylinderRegisterAPI.Controllers
             var response = new ComplaintDetailsIdWiseOut();
             if (string.IsNullOrEmpty(CDW?.TicketNo))
             {
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             string ticketno = "";
             string customer = "";
@@ -302,7 +302,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 Con.Close();
                 response.StatusCode = "MSPLE03";
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -373,7 +373,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 Con.Close();
                 response.StatusCode = "MSPLE01";
-                return BadRequest(ModelState);
+                return BadRequest();
 
             }
         }

@@ -25,7 +25,7 @@ namespace CylinderRegisterAPI.Controllers
             var response = new AllOrderDetailsCustomerWiseOut();
             if (string.IsNullOrEmpty(CCWI?.UserID))
             {
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             string orderid = "";
             string bookerdate;
@@ -92,7 +92,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 Con.Close();
                 response.StatusCode = "MSPLE01";
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -116,7 +116,7 @@ namespace CylinderRegisterAPI.Controllers
 
             if (string.IsNullOrEmpty(CCWI?.OrderID))
             {
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             string orderid = "";
             string deliveryorderid = "";
@@ -200,7 +200,7 @@ namespace CylinderRegisterAPI.Controllers
             catch (Exception ex)
             {
                 response.StatusCode = "MSPLE01";
-                return BadRequest(ModelState);
+                return BadRequest();
 
             }
             finally

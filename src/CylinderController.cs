@@ -27,7 +27,7 @@ namespace CylinderRegisterAPI.Controllers
             string constr = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<password>";
             SqlConnection con = new SqlConnection(constr);
             if (string.IsNullOrEmpty(cyl?.Slno))
-            { return BadRequest(ModelState); }
+            { return BadRequest(); }
             try
             {
                 string dscc = "select GALTETRACode,Capacity, Make, MfgDate,ServiceOfCylinder from Cylinder_Master where GALTETRACode=@Slno and QRCode IS NULL";
@@ -92,7 +92,7 @@ namespace CylinderRegisterAPI.Controllers
                         }
                      };
                 objcyl.product = plist;
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -111,7 +111,7 @@ namespace CylinderRegisterAPI.Controllers
             if (string.IsNullOrEmpty(tagc?.UserID) || string.IsNullOrEmpty(tagc?.GaltetraSlno) || string.IsNullOrEmpty(tagc?.QRCode))
             {
 
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             try
             {
@@ -138,7 +138,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 con.Close();
                 om.StatusID = "MSPLE01";
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {
@@ -153,7 +153,7 @@ namespace CylinderRegisterAPI.Controllers
             Message om = new Message();
             if (string.IsNullOrEmpty(BCI?.UserId) || string.IsNullOrEmpty(BCI?.Mode) || string.IsNullOrEmpty(BCI?.ReturnQty))
             {
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             BookCylinderOutNew objNBC = new BookCylinderOutNew();
             String commodity = "";
@@ -226,7 +226,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 con.Close();
                 objNBC.StatusCode = "MSPLE01";
-                return BadRequest(ModelState);
+                return BadRequest();
             }
             finally
             {

@@ -25,7 +25,7 @@ namespace CylinderRegisterAPI.Controllers {
                 string CustomeAddress = "";
                 string query = "";
                 if (string.IsNullOrEmpty(ADInp?.UserID)) {
-                    return this.BadRequest(this.ModelState);
+                    return this.BadRequest();
                 }
                 if ((usertype == "2")) {
                     query = "select CM.CustomerName,DM.OrderID,DLM.FullAddress as CustomerAddress,CM.CustomerName,CM.ContactNo, ";
@@ -102,7 +102,7 @@ namespace CylinderRegisterAPI.Controllers {
             catch (System.Exception ex) {
                 conn.Close();
                 Output.StatusCode = "MSPLS01";
-                return this.BadRequest(this.ModelState);
+                return this.BadRequest();
             }
             finally {
                 conn.Close();
@@ -133,7 +133,7 @@ namespace CylinderRegisterAPI.Controllers {
                 string CylinderType = "";
                 string query = "";
                 if (string.IsNullOrEmpty(ADInp?.UserID)) {
-                    return this.BadRequest(this.ModelState);
+                    return this.BadRequest();
                 }
                 if ((usertype == "2")) {
                     query = "    select CM.CustomerName,DM.OrderID,CM.ContactNo,CM.CompanyName as ContactPerson,C" +
@@ -230,7 +230,7 @@ namespace CylinderRegisterAPI.Controllers {
             catch (System.Exception ex) {
                 conn.Close();
                 Output.StatusCode = "MSPLS01";
-                return this.BadRequest(this.ModelState);
+                return this.BadRequest();
             }
             finally {
                 conn.Close();
@@ -251,7 +251,7 @@ namespace CylinderRegisterAPI.Controllers {
                 if ((string.IsNullOrEmpty(Inp?.UserId) 
                             || (string.IsNullOrEmpty(Inp?.OrderID) 
                             || (string.IsNullOrEmpty(Inp?.Comodity) || string.IsNullOrEmpty(Inp?.CylinderType))))) {
-                    return this.BadRequest(this.ModelState);
+                    return this.BadRequest();
                 }
                 System.Collections.Generic.List<CylinderRegisterAPI.Models.DeliverQRCode> delList = new System.Collections.Generic.List<CylinderRegisterAPI.Models.DeliverQRCode>();
                 foreach (CylinderRegisterAPI.Models.DeliverQRCode de in Inp.DeliverQRCode) {
@@ -332,7 +332,7 @@ namespace CylinderRegisterAPI.Controllers {
             catch (System.Exception ex) {
                 conn.Close();
                 Output.StatusCode = "MSPLS01";
-                return this.BadRequest(this.ModelState);
+                return this.BadRequest();
             }
             finally {
                 conn.Close();
