@@ -1,0 +1,24 @@
+#!/usr/bin/env bash
+# Builds the API if needed and starts it on 127.0.0.1:8080: fastcgi-mono-server4 behind nginx.
+set -euo pipefail
+cd "$(dirname "$0")"
+RUN=/var/tmp/CylinderRegisterAPI
+mkdir -p "$RUN"
+
+dotnet build src/CylinderRegisterAPI.csproj -nologo -v q
+
+stop() { [ -f "$RUN/$1.pid" ] && kill "$(cat "$RUN/$1.pid")" 2>/dev/null; rm -f "$RUN/$1.pid"; sleep 1; }
+stop fastcgi || true
+stop nginx || true
+
+setsid fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
+echo $! >"$RUN/fastcgi.pid"
+nginx -p "$PWD/" -c nginx.conf
+
+for _ in $(seq 60); do
+    code=$(curl -s -o /dev/null -w '%{http_code}' -X POST http://127.0.0.1:8080/api/Complaint/RegisterComplaint || true)
+    [ "$code" = 401 ] && { echo "started on http://127.0.0.1:8080"; exit 0; }
+    sleep 2
+done
+echo "the API did not answer; see $RUN/fastcgi.log and $RUN/nginx-error.log" >&2
+exit 1
