@@ -2,6 +2,7 @@ using CylinderRegisterAPI.Authentication;
 using CylinderRegisterAPI.Models;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Web.Http;
 
@@ -9,7 +10,7 @@ namespace CylinderRegisterAPI.Controllers
 {
     public class CustomerDetailsController : ApiController
     {
-        private const string ConnectionCon = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<db-password>";
+        private static readonly string ConnectionCon = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
 
         [BasicAuthentication]
         [HttpPost]

@@ -2,6 +2,7 @@ using CylinderRegisterAPI.Authentication;
 using CylinderRegisterAPI.Models;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
@@ -24,7 +25,7 @@ namespace CylinderRegisterAPI.Controllers
             string mfgdate = "";
             string make = "";
             string ServiceOfCylinder = "";
-            string constr = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<password>";
+            string constr = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
             SqlConnection con = new SqlConnection(constr);
             if (string.IsNullOrEmpty(cyl?.Slno))
             { return BadRequest(); }
@@ -103,7 +104,7 @@ namespace CylinderRegisterAPI.Controllers
         [HttpPost]
         public IHttpActionResult TagCylinder(TagCylinder tagc)
         {
-            string constr = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<password>";
+            string constr = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
             SqlConnection con = new SqlConnection(constr);
             Message om = new Message();
             string dscc = "";
@@ -148,7 +149,7 @@ namespace CylinderRegisterAPI.Controllers
         [HttpPost]
         public IHttpActionResult BookCylinder(BookCylinderInp BCI)
         {
-            string constr = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<password>";
+            string constr = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
             SqlConnection con = new SqlConnection(constr);
             Message om = new Message();
             if (string.IsNullOrEmpty(BCI?.UserId) || string.IsNullOrEmpty(BCI?.Mode) || string.IsNullOrEmpty(BCI?.ReturnQty))
@@ -236,7 +237,7 @@ namespace CylinderRegisterAPI.Controllers
 
         public String generateCode()
         {
-            string constr = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<password>";
+            string constr = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
             SqlConnection con = new SqlConnection(constr);
             string dscc = "";
 

@@ -1,7 +1,7 @@
 using System;
 namespace CylinderRegisterAPI.Controllers {
     public class DeliveryController : System.Web.Http.ApiController {
-        private const string ConnectionString = "Data Source=10.10.0.68;Initial Catalog=GasBooking_DB;User ID=Appuser;Password=<db-password>";
+        private static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
         [CylinderRegisterAPI.Authentication.BasicAuthentication]
         [System.Web.Http.HttpPostAttribute()]
         public System.Web.Http.IHttpActionResult getAllDeliveryDetailsUserwise([System.Web.Http.FromBodyAttribute()] CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseInp ADInp) {
