@@ -1,15 +1,21 @@
 #!/usr/bin/env bash
-# Builds the API if needed and starts it on 127.0.0.1:8080: fastcgi-mono-server4 behind nginx.
+# Builds the API if needed and starts it on 127.0.0.1:8080 (fastcgi-mono-server4 behind nginx),
+# with the stand-in it needs: SQL Server on 127.0.0.1:1433.
 set -euo pipefail
 cd "$(dirname "$0")"
 RUN=/var/tmp/CylinderRegisterAPI
 mkdir -p "$RUN"
 
 dotnet build src/CylinderRegisterAPI.csproj -nologo -v q
+dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o "$RUN/SqlServer"
 
 stop() { [ -f "$RUN/$1.pid" ] && kill "$(cat "$RUN/$1.pid")" 2>/dev/null; rm -f "$RUN/$1.pid"; sleep 1; }
 stop fastcgi || true
 stop nginx || true
+stop sqlserver || true
+
+setsid dotnet "$RUN/SqlServer/SqlServer.dll" "$RUN/GasBooking_DB.sqlite" Database/GasBooking_DB.sql >"$RUN/sqlserver.log" 2>&1 &
+echo $! >"$RUN/sqlserver.pid"
 
 setsid fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
