@@ -410,8 +410,8 @@ namespace CylinderRegisterAPI.Controllers
             }
             try
             {
-                newcode = x1.Substring(4, x1.Length - 4);
-                par3 = x1.Substring(4, 4);
+                newcode = x1.Substring(8, x1.Length - 8);
+                par3 = x1.Substring(8, 4);
                 x = x1.Substring(0, 4);
 
             }
