@@ -568,7 +568,7 @@ namespace CylinderRegisterAPI.Controllers
             ms.Write(imageBytes, 0, imageBytes.Length);
             var concatenate = System.Drawing.Image.FromStream(ms, true);
 
-            string folderpath = @"D:\HOST\BNest\Galtetra_OfficeNet_Std2017\GASESIMAGE\" + ticketno;
+            string folderpath = System.IO.Path.Combine(ConfigurationManager.AppSettings["ComplaintImagesFolder"], ticketno);
             var checkfolder = System.IO.Directory.Exists(folderpath);
             if (checkfolder == true)
             {
@@ -580,13 +580,13 @@ namespace CylinderRegisterAPI.Controllers
                 System.IO.Directory.CreateDirectory(folderpath);
 
             }
-            var checkimage = System.IO.File.Exists(folderpath + "\\" + imagename);
+            var checkimage = System.IO.File.Exists(System.IO.Path.Combine(folderpath, imagename));
             if (checkimage == true)
             {
-                System.IO.File.Delete(folderpath + "\\" + imagename);
+                System.IO.File.Delete(System.IO.Path.Combine(folderpath, imagename));
             }
 
-            string path = folderpath + "\\" + imagename;
+            string path = System.IO.Path.Combine(folderpath, imagename);
 
             // Save the Image in JPEG Format  
             concatenate.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
