@@ -4,7 +4,13 @@ namespace CylinderRegisterAPI.Tests;
 
 public class ComplaintTests
 {
+    // a 1x1 JPEG
+    const string Jpeg = "/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAgGBgcGBQgHBwcJCQgKDBQNDAsLDBkSEw8UHRofHh0aHBwgJC4nICIsIxwcKDcpLDAxNDQ0Hyc5PTgyPC4zNDL/2wBDAQkJCQwLDBgNDRgyIRwhMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjL/wAARCAABAAEDASIAAhEBAxEB/8QAHwAAAQUBAQEBAQEAAAAAAAAAAAECAwQFBgcICQoL/8QAtRAAAgEDAwIEAwUFBAQAAAF9AQIDAAQRBRIhMUEGE1FhByJxFDKBkaEII0KxwRVS0fAkM2JyggkKFhcYGRolJicoKSo0NTY3ODk6Q0RFRkdISUpTVFVWV1hZWmNkZWZnaGlqc3R1dnd4eXqDhIWGh4iJipKTlJWWl5iZmqKjpKWmp6ipqrKztLW2t7i5usLDxMXGx8jJytLT1NXW19jZ2uHi4+Tl5ufo6erx8vP09fb3+Pn6/8QAHwEAAwEBAQEBAQEBAQAAAAAAAAECAwQFBgcICQoL/8QAtREAAgECBAQDBAcFBAQAAQJ3AAECAxEEBSExBhJBUQdhcRMiMoEIFEKRobHBCSMzUvAVYnLRChYkNOEl8RcYGRomJygpKjU2Nzg5OkNERUZHSElKU1RVVldYWVpjZGVmZ2hpanN0dXZ3eHl6goOEhYaHiImKkpOUlZaXmJmaoqOkpaanqKmqsrO0tba3uLm6wsPExcbHyMnK0tPU1dbX2Nna4uPk5ebn6Onq8vP09fb3+Pn6/9oADAMBAAIRAxEAPwDi6KKK+ZP3E//Z";
+
     public ComplaintTests() => Db.Clear();
+
+    static Dictionary<string, string> NewComplaint() =>
+        new() { ["UserID"] = "C1", ["CustomerID"] = "C1", ["IssueCategory"] = "Leak", ["ShortNote"] = "Valve leaks", ["IssueDesc"] = "Gas smell near the valve" };
 
     static void Complaint(string ticket, string customer, string raisedBy, string raisedDate, string attachment1 = "", string attachment2 = "", string attachment3 = "") =>
         Db.Insert("Complaint_Master", new
@@ -12,6 +18,47 @@ public class ComplaintTests
             CustomerID = customer, TicketNo = ticket, IssueType = "Leak", ShortNote = "Valve leaks", Description = "Gas smell near the valve",
             RaisedBy = raisedBy, RaisedDate = raisedDate, Attachment1 = attachment1, Attachment2 = attachment2, Attachment3 = attachment3, Status = "1",
         });
+
+    [Fact]
+    public async Task ComplaintsGetTheNextTicketNumberAndKeepTheirImage()
+    {
+        Db.Insert("Customer_Master", new { UserID = "C1", CustomerName = "Asha Gas Works" });
+        string ticket = "GALTETRA" + DateTime.Now.Year, folder = Path.Combine(Api.Setting("ComplaintImagesFolder"), ticket + "0001");
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
+        var withImage = NewComplaint();
+        withImage["Image1"] = Jpeg;
+
+        var first = await Api.Post("Complaint/RegisterComplaint", withImage);
+        var second = await Api.Post("Complaint/RegisterComplaint", NewComplaint());
+        var details = await Api.Post("Complaint/getComplaintDetailsWithId", new { TicketNo = ticket + "0001" });
+
+        Assert.Equal(ticket + "0001", (string?)first.Body!["TicketNumber"]);
+        Assert.Equal(ticket + "0002", (string?)second.Body!["TicketNumber"]);
+        byte[] saved = File.ReadAllBytes(Path.Combine(folder, "Image1.jpg"));
+        Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, saved[..3]);
+        Assert.Equal(new byte[] { 0xFF, 0xD9 }, saved[^2..]);
+        var detail = details.Body!["ComplaintD"]![0]!;
+        Assert.Equal("Asha Gas Works", (string?)detail["RaisedBy"]);
+        Assert.EndsWith("/" + ticket + "0001/Image1.jpg", (string?)detail["IssueImage1"]);
+        Assert.Equal(("", ""), ((string?)detail["IssueImage2"], (string?)detail["IssueImage3"]));
+    }
+
+    [Theory]
+    [InlineData("UserID")]
+    [InlineData("IssueCategory")]
+    [InlineData("ShortNote")]
+    [InlineData("IssueDesc")]
+    public async Task ComplaintLackingARequiredFieldIsRefusedAndNotStored(string lacking)
+    {
+        var complaint = NewComplaint();
+        complaint.Remove(lacking);
+
+        var reply = await Api.Post("Complaint/RegisterComplaint", complaint);
+
+        Assert.Equal(HttpStatusCode.BadRequest, reply.Status);
+        Assert.Empty(Db.Query("SELECT * FROM Complaint_Master"));
+    }
 
     [Fact]
     public async Task UserComplaintsComeNewestFirstWithTheirDates()
