@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 RUN=/var/tmp/CylinderRegisterAPI
 setting() { sed -n "s|.*key=\"$1\" value=\"\([^\"]*\)\".*|\1|p" src/Web.config; }
-mkdir -p "$RUN" "$(setting ComplaintImagesFolder)"
+mkdir -p "$RUN" "$(setting ComplaintImagesFolder)" "$(setting ChallanFolder)"
 
 dotnet build src/CylinderRegisterAPI.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o "$RUN/SqlServer"

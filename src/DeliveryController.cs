@@ -318,7 +318,7 @@ namespace CylinderRegisterAPI.Controllers {
                     cmd1.ExecuteNonQuery();
                     conn.Close();
                 }
-                System.IO.DirectoryInfo d = new System.IO.DirectoryInfo("D:\\1Live\\GasCylinderBookingSystem\\GASESIMAGE\\DCCHALLAN\\");
+                System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"]);
                 System.IO.FileInfo[] Files = d.GetFiles("*", System.IO.SearchOption.AllDirectories);
                 int UploadCount = (Files.Length + 1);
                 this.GetPdfNew(UploadCount, Inp.UserId, custid);
@@ -806,7 +806,7 @@ namespace CylinderRegisterAPI.Controllers {
             iTextSharp.text.Font dcnumber1 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 18, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
             f.Color = iTextSharp.text.BaseColor.GRAY;
             iTextSharp.text.Font t = new iTextSharp.text.Font();
-            string imageFilePath = "https://portal.example/images/logo/Logo.jpg";
+            string imageFilePath = System.Configuration.ConfigurationManager.AppSettings["ChallanLogo"];
             iTextSharp.text.Image jpg2 = iTextSharp.text.Image.GetInstance(imageFilePath);
             jpg2.ScaleToFit(60f, 60f);
             jpg2.SpacingBefore = 0f;
@@ -929,7 +929,7 @@ namespace CylinderRegisterAPI.Controllers {
             pfct.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
             tfct.HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT;
             iTextSharp.text.Document document = new iTextSharp.text.Document();
-            string newFolderName = "D:\\1Live\\GasCylinderBookingSystem\\GASESIMAGE\\DCCHALLAN\\";
+            string newFolderName = System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"];
             if (System.IO.Directory.Exists(newFolderName)) {
             }
             else {
@@ -1251,7 +1251,7 @@ namespace CylinderRegisterAPI.Controllers {
                 msg.To.Add("dispatch@company.example");
                 msg.Bcc.Add("bcc.recipient@company.example");
                 msg.IsBodyHtml = true;
-                System.Net.Mail.Attachment attach = new System.Net.Mail.Attachment("D:/1Live/GasCylinderBookingSystem/GASESIMAGE/DCCHALLAN/" + slno + ".pdf");
+                System.Net.Mail.Attachment attach = new System.Net.Mail.Attachment(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"] + slno + ".pdf");
                 attach.Name = slno + ".pdf";
                 msg.Attachments.Add(attach);
                 System.Net.Mail.SmtpClient m = new System.Net.Mail.SmtpClient("mail.company.example", 587);
