@@ -12,6 +12,8 @@ public class RequiredFieldTests
     [InlineData("Cylinder/GetCylinder", "{}")]
     [InlineData("Cylinder/TagCylinder", """{"UserID":"S1","GaltetraSlno":"G100"}""")]
     [InlineData("Cylinder/BookCylinder", """{"UserId":"C1","Mode":"Road"}""")]
+    [InlineData("Delivery/getAllDeliveryDetailsUserwise", "{}")]
+    [InlineData("Delivery/getAllDeliveryDetailsOrderwise", """{"OrderID":"20260001"}""")]
     public async Task ActionAnswers400ToABodyLackingARequiredField(string action, string body)
     {
         var reply = await Api.Post(action, body);

@@ -1,0 +1,111 @@
+using System.Diagnostics;
+using System.Net;
+
+namespace CylinderRegisterAPI.Tests;
+
+public class DeliveryTests
+{
+    static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");
+
+    public DeliveryTests()
+    {
+        Db.Clear();
+        Db.Insert("Login_Master", new { UserID = "D1", UserName = "Driver One", UserType = "2" });
+        Db.Insert("Login_Master", new { UserID = "P1", UserName = "Dispatcher One", UserType = "3" });
+        Db.Insert("Login_Master", new { UserID = "K1", UserName = "Store Keeper", UserType = "4" });
+        Db.Insert("Vehicle_Master", new { VehicleNo = "KA01AB1234", DriverID = "D1" });
+        Db.Insert("Customer_Master", new { UserID = "C1", CustomerName = "Asha", CompanyName = "Asha Gas Works Pvt", ContactNo = "9000000001" });
+        Db.Insert("DeliveryLocation_Master", new { FullAddress = "12 Main Road, Sample Town" });
+        Db.Insert("Comodity_Master", new { Comodity = "Oxygen" });
+        Db.Insert("CylinderType_Master", new { CylinderType = "47 L" });
+        Db.Insert("GasOrder_Master", new { OrderID = "20260001", CustomerID = "C1", Status = "1" });
+        Db.Insert("GasOrder_Master", new { OrderID = "20260002", CustomerID = "C1", Status = "1" });
+        Plan("20260001", "L1", "2", "D1", "KA01AB1234", "3");
+        Plan("20260001", "L2", "1", "D1", "KA01AB1234", "3");
+        Plan("20260002", "L1", "4", "NA", "NA", "2");
+        Db.Insert("Cylinder_Master", new { GALTETRACode = "G100", Capacity = "47 L", ServiceOfCylinder = "Oxygen", QRCode = "QR100" });
+        Db.Insert("Cylinder_Master", new { GALTETRACode = "G200", Capacity = "47 L", ServiceOfCylinder = "Oxygen", QRCode = "QR200" });
+    }
+
+    static void Plan(string order, string lot, string quantity, string driver, string vehicle, string status) =>
+        Db.Insert("DeliveryPlan_Master", new
+        {
+            OrderID = order, LotNo = lot, Comodity = "1", CylnderType = "1", DeliverQty = quantity, GALTETRACylinderQty = quantity, CustomerCylinderQty = "0",
+            CustomerLocationID = "1", ExpDispatchDate = Today, DriverName = driver, VehicleNo = vehicle, Status = status,
+        });
+
+    static object Delivery(string? order) => new
+    {
+        UserId = "D1", OrderID = order, Comodity = "1", CylinderType = "1", DeliverQRCode = new[] { new { QRCode = "QR100" }, new { QRCode = "QR200" } },
+    };
+
+    [Fact]
+    public async Task DriverAndDispatcherSeeTheirDeliveriesForToday()
+    {
+        var driver = await Api.Post("Delivery/getAllDeliveryDetailsUserwise", new { UserID = "D1" });
+        var dispatcher = await Api.Post("Delivery/getAllDeliveryDetailsUserwise", new { UserID = "P1" });
+
+        var mine = Assert.Single(driver.Body!["DeliveryDetails"]!.AsArray())!;
+        Assert.Equal(("20260001", "3", "12 Main Road, Sample Town"), ((string?)mine["OrderID"], (string?)mine["TotalQty"], (string?)mine["CustomerAddress"]));
+        var open = Assert.Single(dispatcher.Body!["DeliveryDetails"]!.AsArray())!;
+        Assert.Equal(("20260002", "4"), ((string?)open["OrderID"], (string?)open["TotalQty"]));
+    }
+
+    [Fact]
+    public async Task OrderwiseListSumsAnOrdersLinesPerCommodityAndType()
+    {
+        var reply = await Api.Post("Delivery/getAllDeliveryDetailsOrderwise", new { UserID = "D1", OrderID = "20260001" });
+        var none = await Api.Post("Delivery/getAllDeliveryDetailsOrderwise", new { UserID = "D1", OrderID = "20260002" });
+
+        var line = Assert.Single(reply.Body!["DeliveryODetails"]!.AsArray())!;
+        Assert.Equal(("Oxygen", "47 L", "3"), ((string?)line["Comodity"], (string?)line["CylinderType"], (string?)line["TotalQty"]));
+        Assert.Equal("Asha Gas Works Pvt", (string?)line["ContactPerson"]);
+        Assert.Equal("MSPLE02", (string?)none.Body!["StatusCode"]);
+    }
+
+    [Fact]
+    public async Task UserwiseListRefusesAUserWhoIsNeitherDriverNorDispatcher()
+    {
+        var reply = await Api.Post("Delivery/getAllDeliveryDetailsUserwise", new { UserID = "K1" });
+
+        Assert.Equal(HttpStatusCode.BadRequest, reply.Status);
+    }
+
+    [Fact]
+    public async Task RecordingADeliveryLogsItAndMakesTheChallan()
+    {
+        string folder = Api.Setting("ChallanFolder");
+        int before = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length;
+
+        var reply = await Api.Post("Delivery/updateDeliverSlno", Delivery("20260001"));
+
+        Assert.Equal("MSPLS00", (string?)reply.Body!["StatusCode"]);
+        var log = Db.Query("SELECT QRCode, VehicleNo, CustomerID, MailSendStatus FROM CylinderTransaction_Log ORDER BY QRCode");
+        Assert.Equal(new[] { "QR100|KA01AB1234|C1|Yes", "QR200|KA01AB1234|C1|Yes" }, log.Select(r => string.Join("|", r.Values)));
+        Assert.All(Db.Query("SELECT TransactionStatus FROM Cylinder_Master"), r => Assert.Equal("Delivered", r["TransactionStatus"]));
+        Assert.All(Db.Query("SELECT Status FROM DeliveryPlan_Master WHERE OrderID = '20260001'"), r => Assert.Equal("4", r["Status"]));
+        string text = PdfText(Path.Combine(folder, before + 1 + ".pdf"));
+        Assert.Contains("Delivery CHALLAN", text);
+        Assert.Matches(@"QR100\s+G100", text);
+        Assert.Matches(@"QR200\s+G200", text);
+    }
+
+    [Fact]
+    public async Task DeliveryLackingTheOrderIsRefusedAndChangesNothing()
+    {
+        var reply = await Api.Post("Delivery/updateDeliverSlno", Delivery(null));
+
+        Assert.Equal(HttpStatusCode.BadRequest, reply.Status);
+        Assert.Empty(Db.Query("SELECT * FROM CylinderTransaction_Log"));
+        Assert.Empty(Db.Query("SELECT * FROM Cylinder_Master WHERE TransactionStatus IS NOT NULL"));
+    }
+
+    static string PdfText(string file)
+    {
+        Assert.Equal("%PDF", File.ReadAllText(file)[..4]);
+        using var pdftotext = Process.Start(new ProcessStartInfo("pdftotext", ["-layout", file, "-"]) { RedirectStandardOutput = true })!;
+        string text = pdftotext.StandardOutput.ReadToEnd();
+        pdftotext.WaitForExit();
+        return text;
+    }
+}
