@@ -480,7 +480,7 @@ namespace CylinderRegisterAPI.Controllers {
                     string[] values = dr["BatchNo"].ToString().Split('_');
                     for (int i = 0; (i < 2); i++) {
                         if ((i == 0)) {
-                            System.Net.WebRequest request = System.Net.WebRequest.Create("https://erp-gateway.example/api/SAP/postDeliveryDetail");
+                            System.Net.WebRequest request = System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["SapDeliveryUrl"]);
                             request.Method = "POST";
                             request.ContentType = "application/json";
                             request.Headers["Authorization"] = ("Basic " + System.Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("<sap-api-user>:<sap-api-password>")));
@@ -517,7 +517,7 @@ namespace CylinderRegisterAPI.Controllers {
                             }
                         }
                         else {
-                            System.Net.WebRequest request = System.Net.WebRequest.Create("https://erp-gateway.example/api/SAP/postDeliveryDetail");
+                            System.Net.WebRequest request = System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["SapDeliveryUrl"]);
                             request.Method = "POST";
                             request.ContentType = "application/json";
                             request.Headers["Authorization"] = ("Basic " + System.Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("<sap-api-user>:<sap-api-password>")));
@@ -1254,7 +1254,7 @@ namespace CylinderRegisterAPI.Controllers {
                 System.Net.Mail.Attachment attach = new System.Net.Mail.Attachment(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"] + slno + ".pdf");
                 attach.Name = slno + ".pdf";
                 msg.Attachments.Add(attach);
-                System.Net.Mail.SmtpClient m = new System.Net.Mail.SmtpClient("mail.company.example", 587);
+                System.Net.Mail.SmtpClient m = new System.Net.Mail.SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], System.Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                 m.EnableSsl = true;
                 m.UseDefaultCredentials = false;
                 m.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
