@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds the API if needed and starts it on 127.0.0.1:8080 (fastcgi-mono-server4 behind nginx),
-# with the stand-in it needs: SQL Server on 127.0.0.1:1433.
+# with the stand-ins it needs: SQL Server on 127.0.0.1:1433, the mail server and the SAP gateway
+# (their ports are SmtpPort and SapDeliveryUrl in src/Web.config).
 set -euo pipefail
 cd "$(dirname "$0")"
 RUN=/var/tmp/CylinderRegisterAPI
@@ -14,6 +15,22 @@ stop() { [ -f "$RUN/$1.pid" ] && kill "$(cat "$RUN/$1.pid")" 2>/dev/null; rm -f 
 stop fastcgi || true
 stop nginx || true
 stop sqlserver || true
+stop smtp || true
+stop sapgateway || true
+
+# the mail stand-in's certificate (Mono checks 127.0.0.1 as a DNS name), trusted by the system
+# and so by Mono: update-ca-certificates runs cert-sync
+if [ ! -f "$RUN/smtp-cert.pem" ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=127.0.0.1 -addext subjectAltName=DNS:localhost,IP:127.0.0.1,DNS:127.0.0.1 \
+        -keyout "$RUN/smtp-key.pem" -out "$RUN/smtp-cert.pem" 2>/dev/null
+    cp "$RUN/smtp-cert.pem" /usr/local/share/ca-certificates/cylinder-register-smtp.crt
+    update-ca-certificates >/dev/null 2>&1
+fi
+setsid /usr/bin/python3 stubs/Smtp/smtp.py "$(setting SmtpPort)" "$RUN/Maildir" "$RUN/smtp-cert.pem" "$RUN/smtp-key.pem" >"$RUN/smtp.log" 2>&1 &
+echo $! >"$RUN/smtp.pid"
+sap=$(setting SapDeliveryUrl | sed 's|^http://127.0.0.1:\([0-9]*\)/.*|\1|')
+setsid python3 stubs/SapGateway/sap_gateway.py "$sap" "$RUN/sap-deliveries.jsonl" >"$RUN/sapgateway.log" 2>&1 &
+echo $! >"$RUN/sapgateway.pid"
 
 setsid dotnet "$RUN/SqlServer/SqlServer.dll" "$RUN/GasBooking_DB.sqlite" Database/GasBooking_DB.sql >"$RUN/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
