@@ -14,6 +14,9 @@ public record Reply(HttpStatusCode Status, string WwwAuthenticate, JsonNode? Bod
 public static class Api
 {
     public static readonly string Root = FindRoot();
+
+    /// <summary>Where start.sh keeps the stand-ins' files: the mail stand-in's Maildir, the SAP gateway stand-in's record.</summary>
+    public const string RunFolder = "/var/tmp/CylinderRegisterAPI";
     static readonly XDocument WebConfig = XDocument.Load(Path.Combine(Root, "src", "Web.config"));
     static readonly HttpClient Client = new() { BaseAddress = new Uri("http://127.0.0.1:8080/") };
 

@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Net;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace CylinderRegisterAPI.Tests;
 
@@ -88,6 +90,40 @@ public class DeliveryTests
         Assert.Contains("Delivery CHALLAN", text);
         Assert.Matches(@"QR100\s+G100", text);
         Assert.Matches(@"QR200\s+G200", text);
+    }
+
+    [Fact]
+    public async Task RecordingADeliveryMailsTheChallan()
+    {
+        string maildir = Path.Combine(Api.RunFolder, "Maildir", "new"), folder = Api.Setting("ChallanFolder");
+        var before = Directory.GetFiles(maildir).ToHashSet();
+        string challan = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length + 1 + ".pdf";
+
+        await Api.Post("Delivery/updateDeliverSlno", Delivery("20260001"));
+
+        string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(maildir), f => !before.Contains(f)));
+        Assert.Matches(@"(?m)^To: dispatch@company\.example\r?$", mail);
+        Assert.Matches(@"(?m)^Subject: Delivery Challan\r?$", mail);
+        var attachment = Regex.Match(mail, @"filename=(\S+)\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)");
+        Assert.Equal(challan, attachment.Groups[1].Value);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(folder, challan)), Convert.FromBase64String(attachment.Groups[2].Value));
+    }
+
+    [Fact]
+    public async Task RecordingADeliveryPostsTheLinesOfASapOrderOnly()
+    {
+        Db.Insert("Order_Details", new { OrderID = "20260001", Comodity = "1", CylinderType = "1", Quantity = "5", Source = "SAP", BatchNo = "B1_5", SAPMaterialCode = "M100", SAPPackMaterialCode = "P100", SAPSONo = "SO1" });
+        Db.Insert("Order_Details", new { OrderID = "20260002", Comodity = "1", CylinderType = "1", Quantity = "4", Source = "Application" });
+        string record = Path.Combine(Api.RunFolder, "sap-deliveries.jsonl");
+        int before = File.Exists(record) ? File.ReadAllLines(record).Length : 0;
+
+        await Api.Post("Delivery/updateDeliverSlno", Delivery("20260001"));
+        var sapOrder = File.ReadAllLines(record).Skip(before).Select(l => JsonNode.Parse(l)!).ToList();
+        await Api.Post("Delivery/updateDeliverSlno", Delivery("20260002"));
+
+        Assert.Equal(new[] { "10|M100|SO1|5|B1_5|D1", "20|P100|SO1|2||D1" },
+            sapOrder.Select(l => string.Join("|", new[] { "ItemNo", "MaterialCode", "SONo", "DeliverQty", "MaterialBatch", "APP_USER" }.Select(f => (string?)l[f]))));
+        Assert.Equal(before + 2, File.ReadAllLines(record).Length);
     }
 
     [Fact]
