@@ -9,12 +9,12 @@ namespace iTextSharp.text.pdf
         public const string TIMES_ROMAN = Lgpl.BaseFont.TIMES_ROMAN;
         public const string CP1252 = Lgpl.BaseFont.CP1252;
 
+        private readonly Lgpl.BaseFont font;
+
         private BaseFont(Lgpl.BaseFont font)
         {
-            Font = font;
+            this.font = font;
         }
-
-        public Lgpl.BaseFont Font { get; }
 
         public static BaseFont CreateFont(string name, string encoding, bool embedded)
         {
