@@ -17,7 +17,8 @@ public static class Api
 
     /// <summary>Where start.sh keeps the stand-ins' files: the mail stand-in's Maildir, the SAP gateway stand-in's record.</summary>
     public const string RunFolder = "/var/tmp/CylinderRegisterAPI";
-    static readonly XDocument WebConfig = XDocument.Load(Path.Combine(Root, "src", "Web.config"));
+
+    public static readonly XDocument WebConfig = XDocument.Load(Path.Combine(Root, "src", "Web.config"));
     static readonly HttpClient Client = new() { BaseAddress = new Uri("http://127.0.0.1:8080/") };
 
     public static string Setting(string key) =>
@@ -26,11 +27,10 @@ public static class Api
     public static string Credentials => Setting("BasicAuthUserName") + ":" + Setting("BasicAuthPassword");
 
     /// <summary>POSTs body as JSON; authorization "" sends the API's own credentials, null sends no header.</summary>
-    public static async Task<Reply> Post(string action, object? body, string? authorization = "")
+    public static async Task<Reply> Post(string action, object body, string? authorization = "")
     {
         using var request = new HttpRequestMessage(HttpMethod.Post, "api/" + action);
-        if (body != null)
-            request.Content = new StringContent(body as string ?? JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+        request.Content = new StringContent(body as string ?? JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
         if (authorization == "")
             authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Credentials));
         if (authorization != null)

@@ -6,7 +6,7 @@ namespace CylinderRegisterAPI.Tests;
 /// <summary>The API's database, reached as the API reaches it: the connection string in src/Web.config.</summary>
 public static class Db
 {
-    static readonly string ConnectionString = XDocument.Load(Path.Combine(Api.Root, "src", "Web.config"))
+    static readonly string ConnectionString = Api.WebConfig
         .Descendants("connectionStrings").Elements("add").Single().Attribute("connectionString")!.Value;
 
     static readonly string[] Tables =
