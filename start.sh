@@ -11,12 +11,11 @@ mkdir -p "$RUN" "$(setting ComplaintImagesFolder)" "$(setting ChallanFolder)"
 dotnet build src/CylinderRegisterAPI.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o "$RUN/SqlServer"
 
-stop() { [ -f "$RUN/$1.pid" ] && kill "$(cat "$RUN/$1.pid")" 2>/dev/null; rm -f "$RUN/$1.pid"; sleep 1; }
-stop fastcgi || true
-stop nginx || true
-stop sqlserver || true
-stop smtp || true
-stop sapgateway || true
+for service in fastcgi nginx sqlserver smtp sapgateway; do
+    [ -f "$RUN/$service.pid" ] && kill "$(cat "$RUN/$service.pid")" 2>/dev/null || true
+    rm -f "$RUN/$service.pid"
+done
+sleep 1
 
 # the mail stand-in's certificate (Mono checks 127.0.0.1 as a DNS name), trusted by the system
 # and so by Mono: update-ca-certificates runs cert-sync
@@ -29,7 +28,7 @@ fi
 setsid /usr/bin/python3 stubs/Smtp/smtp.py "$(setting SmtpPort)" "$RUN/Maildir" "$RUN/smtp-cert.pem" "$RUN/smtp-key.pem" >"$RUN/smtp.log" 2>&1 &
 echo $! >"$RUN/smtp.pid"
 sap=$(setting SapDeliveryUrl | sed 's|^http://127.0.0.1:\([0-9]*\)/.*|\1|')
-setsid python3 stubs/SapGateway/sap_gateway.py "$sap" "$RUN/sap-deliveries.jsonl" >"$RUN/sapgateway.log" 2>&1 &
+setsid /usr/bin/python3 stubs/SapGateway/sap_gateway.py "$sap" "$RUN/sap-deliveries.jsonl" >"$RUN/sapgateway.log" 2>&1 &
 echo $! >"$RUN/sapgateway.pid"
 
 setsid dotnet "$RUN/SqlServer/SqlServer.dll" "$RUN/GasBooking_DB.sqlite" Database/GasBooking_DB.sql >"$RUN/sqlserver.log" 2>&1 &
