@@ -17,10 +17,12 @@ for service in fastcgi nginx sqlserver smtp sapgateway; do
 done
 sleep 1
 
-# the mail stand-in's certificate (Mono checks 127.0.0.1 as a DNS name), trusted by the system
-# and so by Mono: update-ca-certificates runs cert-sync
+# the mail stand-in's certificate (Mono checks 127.0.0.1 as a DNS name), trusted by the system and so
+# by Mono: update-ca-certificates runs cert-sync, which loses a new certificate whose subject is the
+# old one's, hence the time in the subject
 if [ ! -f "$RUN/smtp-cert.pem" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=127.0.0.1 -addext subjectAltName=DNS:localhost,IP:127.0.0.1,DNS:127.0.0.1 \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=CylinderRegisterAPI mail stand-in $(date +%s)/CN=127.0.0.1" \
+        -addext subjectAltName=DNS:localhost,IP:127.0.0.1,DNS:127.0.0.1 \
         -keyout "$RUN/smtp-key.pem" -out "$RUN/smtp-cert.pem" 2>/dev/null
     cp "$RUN/smtp-cert.pem" /usr/local/share/ca-certificates/cylinder-register-smtp.crt
     update-ca-certificates >/dev/null 2>&1
