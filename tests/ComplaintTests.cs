@@ -98,7 +98,7 @@ public class ComplaintTests
     [Fact]
     public async Task CustomerListHoldsOnlyActiveApprovedCustomers()
     {
-        Db.Insert("Customer_Master", new { UserID = "C1", CustomerName = "Asha Gas Works", CustomerCode = "AGW", CStatus = "4", Status = "True" });
+        Db.Insert("Customer_Master", new { UserID = "C1", CustomerName = "Asha Gas Works", CustomerCode = "AGW", CStatus = "4", Status = 1 });
         Db.Insert("Customer_Master", new { UserID = "C2", CustomerName = "Pending Ltd", CustomerCode = "PL", CStatus = "3", Status = "True" });
         Db.Insert("Customer_Master", new { UserID = "C3", CustomerName = "Closed Ltd", CustomerCode = "CL", CStatus = "4", Status = "False" });
 

@@ -20,11 +20,14 @@ public class Database
         connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
         connection.CreateFunction("YEAR", (string? date) => date == null ? (long?)null : ParseDate(date).Year);
         connection.CreateFunction("FORMAT", (string? date, string format) => date == null ? null : ParseDate(date).ToString(format, CultureInfo.InvariantCulture));
-        if (create)
-            Execute(File.ReadAllText(schemaFile), new Dictionary<string, string?>());
+        connection.CreateCollation("BIT", (x, y) => string.CompareOrdinal(BitValue(x), BitValue(y)));
+        if (create) // a BIT column is TEXT compared by the bit's value, as SQL Server converts 'True' and 1 alike
+            Execute(Regex.Replace(File.ReadAllText(schemaFile), @"\bBIT\b", "TEXT COLLATE BIT"), new Dictionary<string, string?>());
     }
 
     static DateTime ParseDate(string date) => DateTime.Parse(date, CultureInfo.InvariantCulture);
+
+    static string BitValue(string value) => value.Trim().ToLowerInvariant() switch { "true" => "1", "false" => "0", var other => other };
 
     /// <summary>T-SQL that SQLite lacks: TOP(n) becomes LIMIT n, INT IDENTITY an INTEGER key, (MAX) lengths go.</summary>
     public static string Map(string sql)
