@@ -39,6 +39,26 @@ public class Database
         return Regex.Replace(sql, @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase);
     }
 
+    /// <summary>Begins a session's transaction: the session has the database to itself until End, on the same thread.</summary>
+    public void Begin()
+    {
+        Monitor.Enter(connection);
+        Execute("BEGIN", new Dictionary<string, string?>());
+    }
+
+    /// <summary>Commits or rolls back the transaction that Begin started, and lets the other sessions in.</summary>
+    public void End(bool commit)
+    {
+        try
+        {
+            Execute(commit ? "COMMIT" : "ROLLBACK", new Dictionary<string, string?>());
+        }
+        finally
+        {
+            Monitor.Exit(connection);
+        }
+    }
+
     /// <summary>Runs a batch; returns its result sets and the rows that INSERT, UPDATE and DELETE changed.</summary>
     public (List<ResultSet> Results, int RowsAffected) Execute(string sql, Dictionary<string, string?> parameters)
     {

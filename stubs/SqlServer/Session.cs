@@ -9,7 +9,7 @@ namespace SqlServerStandIn;
 
 public class Session(TcpClient client, Database database, int spid)
 {
-    const byte SqlBatch = 0x01, Rpc = 0x03, TabularResult = 0x04, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
+    const byte SqlBatch = 0x01, Rpc = 0x03, TabularResult = 0x04, Attention = 0x06, TransactionManager = 0x0E, Login7 = 0x10, PreLogin = 0x12;
     const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
     const int PacketSize = 4096;
     // LCID 1033, case-insensitive, sort order SQL_Latin1_General_CP1_CI_AS
@@ -17,6 +17,7 @@ public class Session(TcpClient client, Database database, int spid)
 
     readonly NetworkStream stream = client.GetStream();
     byte packetId;
+    bool inTransaction;
 
     public void Run()
     {
@@ -31,12 +32,18 @@ public class Session(TcpClient client, Database database, int spid)
                         Login7 => LoginResponse(),
                         SqlBatch => Batch(payload),
                         Rpc => Call(payload),
+                        TransactionManager => Transaction(payload),
                         Attention => Done(0xFD, DoneAttention, 0, 0),
                         _ => Error("TDS message type " + type + " is not served by the SQL Server stand-in", 0xFD),
                     });
             }
             catch (IOException)
             {
+            }
+            finally
+            {
+                if (inTransaction)
+                    database.End(false);
             }
         }
     }
@@ -146,6 +153,28 @@ public class Session(TcpClient client, Database database, int spid)
             values.Add((name, maxLength == 0xFFFF ? r.PartiallyLengthPrefixed() : r.UnicodeOrNull()));
         }
         return Run(values[0].Value ?? "", values.Skip(2).ToDictionary(v => v.Name, v => v.Value), true);
+    }
+
+    /// <summary>A transaction manager request: TM_BEGIN_XACT, TM_COMMIT_XACT or TM_ROLLBACK_XACT of the session's one transaction.</summary>
+    byte[] Transaction(byte[] payload)
+    {
+        ushort request = BinaryPrimitives.ReadUInt16LittleEndian(payload.AsSpan(BinaryPrimitives.ReadInt32LittleEndian(payload)));
+        byte[] descriptor = [8, .. BitConverter.GetBytes((long)spid)];
+        var w = new TokenWriter();
+        if (request == 5 && !inTransaction)
+        {
+            database.Begin();
+            w.EnvChange(8, descriptor, [0]);
+        }
+        else if (request is 7 or 8 && inTransaction)
+        {
+            database.End(request == 7);
+            w.EnvChange(request == 7 ? (byte)9 : (byte)10, [0], descriptor);
+        }
+        else
+            return Error("transaction request " + request + " is not served by the SQL Server stand-in", 0xFD);
+        inTransaction = request == 5;
+        return w.Bytes(Done(0xFD, 0, 0, 0)).ToArray();
     }
 
     byte[] Run(string sql, Dictionary<string, string?> parameters, bool rpc)
