@@ -15,6 +15,7 @@ namespace CylinderRegisterAPI.Controllers
     public class CylinderController : ApiController
     {
         private string m_exePath = @"D:\\Log\\CylinderAPILog";
+        private static readonly object BookingLock = new object();
         [Authentication.BasicAuthentication]
         [HttpPost]
         public IHttpActionResult GetCylinder([FromBody]CylinderMaster cyl)
@@ -146,6 +147,7 @@ namespace CylinderRegisterAPI.Controllers
                 con.Close();
             }
         }
+        [Authentication.BasicAuthentication]
         [HttpPost]
         public IHttpActionResult BookCylinder(BookCylinderInp BCI)
         {
@@ -160,6 +162,7 @@ namespace CylinderRegisterAPI.Controllers
             String commodity = "";
             String cylindertype = "";
             String quantity = "";
+            System.Threading.Monitor.Enter(BookingLock);
             try
             {
                 String customerID = BCI.UserId;
@@ -181,7 +184,8 @@ namespace CylinderRegisterAPI.Controllers
                 string dateTimeexpdeli = string.Format("{0:yyyy-MM-dd}", DateTime.ParseExact(EDD.ToString(), "dd-MM-yyyy", CultureInfo.InvariantCulture));
                 string dscc = "Insert into  GasOrder_Master(OrderID, CustomerID, BookedBy, ModeOfTransport, EDD,IsCustomerCylinder,CustomerRemark,ReturnQty,BookedDate,Status) values(@OrderID,@CustomerID,@BookedBy,@Mode,@EDD,@IsCustomerCylinder,@Remark,@ReturnQty,getdate(),'1') ";
                 con.Open();
-                SqlCommand cmd = new SqlCommand(dscc, con);
+                SqlTransaction tran = con.BeginTransaction();
+                SqlCommand cmd = new SqlCommand(dscc, con, tran);
                 cmd.Parameters.AddWithValue("@OrderID", OrderID ?? "");
                 cmd.Parameters.AddWithValue("@CustomerID", customerID);
                 cmd.Parameters.AddWithValue("@BookedBy", customerID);
@@ -195,7 +199,6 @@ namespace CylinderRegisterAPI.Controllers
                     con.Open();
                 }
                 cmd.ExecuteNonQuery();
-                con.Close();
 
 
                 foreach (ReqCylinder objR in BCI.ReqCylinder)
@@ -206,8 +209,7 @@ namespace CylinderRegisterAPI.Controllers
 
                     string dsc = "Insert into  Order_Details(OrderID, Comodity, CylinderType, Quantity, Source,Status) values(@OrderID,@Commodity,@CylinderType,@Quantity,'Application','1') ";
 
-                    con.Open();
-                    SqlCommand cmd1 = new SqlCommand(dsc, con);
+                    SqlCommand cmd1 = new SqlCommand(dsc, con, tran);
                     cmd1.Parameters.AddWithValue("@OrderID", OrderID ?? "");
                     cmd1.Parameters.AddWithValue("@Commodity", commodity ?? "");
                     cmd1.Parameters.AddWithValue("@CylinderType", cylindertype ?? "");
@@ -217,8 +219,8 @@ namespace CylinderRegisterAPI.Controllers
                         con.Open();
                     }
                     cmd1.ExecuteNonQuery();
-                    con.Close();
                 }
+                tran.Commit();
                 objNBC.StatusCode = "MSPLS00";
                 objNBC.BookingNumber = OrderID;
                 return Ok(objNBC);
@@ -232,6 +234,7 @@ namespace CylinderRegisterAPI.Controllers
             finally
             {
                 con.Close();
+                System.Threading.Monitor.Exit(BookingLock);
             }
         }
 
@@ -260,7 +263,7 @@ namespace CylinderRegisterAPI.Controllers
                 con.Close();
             }
             catch (Exception ex)
-            { }
+            { con.Close(); throw; }
             try
             {
                 yr = lct.Substring(0, 4);

@@ -39,19 +39,22 @@ public class CylinderTests
         Assert.Equal("MSPLE08", (string?)unknown.Body!["StatusID"]);
     }
 
+    static readonly object[] TwoLines = { new { Commodity = "1", CylinderType = "2", RequestedQty = "3" }, new { Commodity = "2", CylinderType = "1", RequestedQty = "1" } };
+
+    static object Booking(string date, object?[]? lines = null) => new
+    {
+        UserId = "C1", Mode = "Road", ReturnQty = "2", ExpDateOfDelivery = date, CustomerCylinderAvailable = "Yes", ReqCylinder = lines ?? TwoLines,
+    };
+
     [Fact]
     public async Task BookingsAreNumberedPerYearWithTheirLines()
     {
-        object Booking(string date) => new
-        {
-            UserId = "C1", Mode = "Road", ReturnQty = "2", ExpDateOfDelivery = date, CustomerCylinderAvailable = "Yes",
-            ReqCylinder = new[] { new { Commodity = "1", CylinderType = "2", RequestedQty = "3" }, new { Commodity = "2", CylinderType = "1", RequestedQty = "1" } },
-        };
         string year = DateTime.Now.Year.ToString();
 
-        var first = await Api.Post("Cylinder/BookCylinder", Booking("20-12-2026"), authorization: null);
-        var second = await Api.Post("Cylinder/BookCylinder", Booking("21-12-2026"), authorization: null);
-        var badDate = await Api.Post("Cylinder/BookCylinder", Booking("2026-12-22"), authorization: null);
+        var first = await Api.Post("Cylinder/BookCylinder", Booking("20-12-2026"));
+        var second = await Api.Post("Cylinder/BookCylinder", Booking("21-12-2026"));
+        var badDate = await Api.Post("Cylinder/BookCylinder", Booking("2026-12-22"));
+        var anonymous = await Api.Post("Cylinder/BookCylinder", Booking("22-12-2026"), authorization: null);
 
         Assert.Equal(year + "0001", (string?)first.Body!["BookingNumber"]);
         Assert.Equal(year + "0002", (string?)second.Body!["BookingNumber"]);
@@ -59,6 +62,27 @@ public class CylinderTests
         Assert.Equal(("C1", "2026-12-20", "True"), (order["CustomerID"], order["EDD"], order["IsCustomerCylinder"]));
         Assert.Equal(2, Db.Query("SELECT * FROM Order_Details WHERE OrderID = @id AND Source = 'Application'", ("@id", year + "0002")).Count);
         Assert.Equal(HttpStatusCode.BadRequest, badDate.Status);
+        Assert.Equal(HttpStatusCode.Unauthorized, anonymous.Status);
         Assert.Equal(2, Db.Query("SELECT * FROM GasOrder_Master").Count);
+    }
+
+    [Fact]
+    public async Task BookingsMadeAtOnceGetDistinctNumbers()
+    {
+        var replies = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Api.Post("Cylinder/BookCylinder", Booking("20-12-2026"))));
+
+        Assert.Equal(8, replies.Select(r => (string?)r.Body!["BookingNumber"]).Distinct().Count());
+        Assert.Equal(8, Db.Query("SELECT DISTINCT OrderID FROM GasOrder_Master").Count);
+    }
+
+    [Fact]
+    public async Task BookingWhoseLinesCannotBeStoredIsRefusedAndLeavesNoOrder()
+    {
+        var noLines = await Api.Post("Cylinder/BookCylinder", """{"UserId":"C1","Mode":"Road","ReturnQty":"2","ExpDateOfDelivery":"20-12-2026"}""");
+        var emptyLine = await Api.Post("Cylinder/BookCylinder", Booking("20-12-2026", new[] { TwoLines[0], null }));
+
+        Assert.Equal((HttpStatusCode.BadRequest, HttpStatusCode.BadRequest), (noLines.Status, emptyLine.Status));
+        Assert.Empty(Db.Query("SELECT * FROM GasOrder_Master"));
+        Assert.Empty(Db.Query("SELECT * FROM Order_Details"));
     }
 }
