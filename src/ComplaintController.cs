@@ -13,6 +13,7 @@ namespace CylinderRegisterAPI.Controllers
     public class ComplaintController : ApiController
     {
         private static readonly string ConnectionCon = ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
+        private static readonly object TicketLock = new object();
 
         [BasicAuthentication]
         [HttpPost]
@@ -26,6 +27,7 @@ namespace CylinderRegisterAPI.Controllers
             SqlConnection Con = new SqlConnection(ConnectionCon);
 
             var response = new RegisterComplaintOut();
+            System.Threading.Monitor.Enter(TicketLock);
             try
             {
                 if (string.IsNullOrEmpty(RCInp?.UserID) || string.IsNullOrEmpty(RCInp?.IssueCategory) || string.IsNullOrEmpty(RCInp?.ShortNote) || string.IsNullOrEmpty(RCInp?.IssueDesc))
@@ -88,6 +90,7 @@ namespace CylinderRegisterAPI.Controllers
             finally
             {
                 Con.Close();
+                System.Threading.Monitor.Exit(TicketLock);
             }
         }
 
@@ -406,7 +409,8 @@ namespace CylinderRegisterAPI.Controllers
             }
             catch
             {
-
+                Con.Close();
+                throw;
             }
             try
             {
@@ -464,14 +468,14 @@ namespace CylinderRegisterAPI.Controllers
                     FtpWebRequest requestFTPDir = (FtpWebRequest)WebRequest.Create(serverUriCheck);
 
                     requestFTPDir.Method = WebRequestMethods.Ftp.MakeDirectory;
-                    requestFTPDir.Credentials = new NetworkCredential("ftpuser@files.example", "<ftp-password>");
+                    requestFTPDir.Credentials = new NetworkCredential("ftpuser@files.example", ConfigurationManager.AppSettings["FtpPassword"]);
                     FtpWebResponse respose = (FtpWebResponse)requestFTPDir.GetResponse();
                     respose.Close();
                 }
 
                 string source = "ftp://203.0.113.10/ComplaintImages/Raw/" + serverpath;
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(source);
-                request.Credentials = new NetworkCredential("ftpuser@files.example", "<ftp-password>");
+                request.Credentials = new NetworkCredential("ftpuser@files.example", ConfigurationManager.AppSettings["FtpPassword"]);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
@@ -481,7 +485,7 @@ namespace CylinderRegisterAPI.Controllers
                 int readCount = reader.Read(buffer, 0, bufferSize);
 
                 FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create("ftp://203.0.113.10/ComplaintImages/" + ticketno + "/" + imagename);
-                ftpRequest.Credentials = new NetworkCredential("ftpuser@files.example", "<ftp-password>");
+                ftpRequest.Credentials = new NetworkCredential("ftpuser@files.example", ConfigurationManager.AppSettings["FtpPassword"]);
                 ftpRequest.Method = WebRequestMethods.Ftp.UploadFile;
 
                 Stream ftpStream = ftpRequest.GetRequestStream();
@@ -513,7 +517,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create("ftp://203.0.113.10/ComplaintImages/Raw/" + filename);
                 request.Method = WebRequestMethods.Ftp.DeleteFile;
-                request.Credentials = new NetworkCredential("ftpuser@files.example", "<ftp-password>");
+                request.Credentials = new NetworkCredential("ftpuser@files.example", ConfigurationManager.AppSettings["FtpPassword"]);
                 using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
                 {
                     response.Close();
@@ -534,7 +538,7 @@ namespace CylinderRegisterAPI.Controllers
                 Uri serverUriCheck = new Uri(DirectoryPath);
 
                 FtpWebRequest ftpRequestnew = (FtpWebRequest)WebRequest.Create(new Uri(DirectoryPath));
-                ftpRequestnew.Credentials = new NetworkCredential("ftpuser@files.example", "<ftp-password>");
+                ftpRequestnew.Credentials = new NetworkCredential("ftpuser@files.example", ConfigurationManager.AppSettings["FtpPassword"]);
                 ftpRequestnew.KeepAlive = false;
                 ftpRequestnew.Method = WebRequestMethods.Ftp.DownloadFile;
                 ftpRequestnew.UseBinary = true;
@@ -590,6 +594,7 @@ namespace CylinderRegisterAPI.Controllers
 
             // Save the Image in JPEG Format  
             concatenate.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+            concatenate.Dispose();
         }
         public string getCustomerName(string userid)
         {
@@ -665,6 +670,10 @@ namespace CylinderRegisterAPI.Controllers
             catch (Exception ex)
             {
                 return name;
+            }
+            finally
+            {
+                Con.Close();
             }
         }
 

@@ -44,6 +44,14 @@ public class ComplaintTests
         Assert.Equal(("", ""), ((string?)detail["IssueImage2"], (string?)detail["IssueImage3"]));
     }
 
+    [Fact]
+    public async Task ComplaintsRegisteredAtOnceGetDistinctTicketNumbers()
+    {
+        var replies = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Api.Post("Complaint/RegisterComplaint", NewComplaint())));
+
+        Assert.Equal(8, replies.Select(r => (string?)r.Body!["TicketNumber"]).Distinct().Count());
+    }
+
     [Theory]
     [InlineData("UserID")]
     [InlineData("IssueCategory")]
