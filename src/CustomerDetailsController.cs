@@ -252,6 +252,7 @@ namespace CylinderRegisterAPI.Controllers
             {
                 Con.Close();
                 Con1.Close();
+                throw;
             }
             finally
             {

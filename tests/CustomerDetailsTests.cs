@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace CylinderRegisterAPI.Tests;
 
 public class CustomerDetailsTests
@@ -28,6 +30,25 @@ public class CustomerDetailsTests
         Assert.Equal("02-05-2026", (string?)own["BookingDate"]);
         Assert.Equal("Booked", (string?)own["OrderStatus"]);
         Assert.Equal(new[] { "20260002", "20260001" }, staff.Body!["OrderDetails"]!.AsArray().Select(o => (string?)o!["OrderNo"]));
+    }
+
+    [Fact]
+    public async Task CustomerIsNotShownOtherOrdersWhenTheUserLookupFails()
+    {
+        Db.Insert("Customer_Master", new { UserID = "C1", CustomerName = "Asha Gas Works" });
+        Order("20260001", "C1");
+        Order("20260002", "C2");
+        Db.Execute("ALTER TABLE Login_Master RENAME TO Login_Master_Away"); // the user type lookup fails
+        try
+        {
+            var reply = await Api.Post("CustomerDetails/getAllOrderDetailsCustomerWise", new { UserID = "C1" });
+
+            Assert.NotEqual(HttpStatusCode.OK, reply.Status);
+        }
+        finally
+        {
+            Db.Execute("ALTER TABLE Login_Master_Away RENAME TO Login_Master");
+        }
     }
 
     [Fact]
