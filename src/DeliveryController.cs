@@ -2,6 +2,7 @@ using System;
 namespace CylinderRegisterAPI.Controllers {
     public class DeliveryController : System.Web.Http.ApiController {
         private static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
+        private static readonly object ChallanLock = new object();
         [CylinderRegisterAPI.Authentication.BasicAuthentication]
         [System.Web.Http.HttpPostAttribute()]
         public System.Web.Http.IHttpActionResult getAllDeliveryDetailsUserwise([System.Web.Http.FromBodyAttribute()] CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseInp ADInp) {
@@ -247,6 +248,7 @@ namespace CylinderRegisterAPI.Controllers {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             CylinderRegisterAPI.Models.UpdateDeliverCylinderOut Output = new CylinderRegisterAPI.Models.UpdateDeliverCylinderOut();
             string qrstring = "";
+            System.Threading.Monitor.Enter(ChallanLock);
             try {
                 if ((string.IsNullOrEmpty(Inp?.UserId) 
                             || (string.IsNullOrEmpty(Inp?.OrderID) 
@@ -286,7 +288,7 @@ namespace CylinderRegisterAPI.Controllers {
                 conn.Open();
                 System.Data.SqlClient.SqlCommand cmdh = new System.Data.SqlClient.SqlCommand(hu, conn);
                 cmdh.Parameters.AddWithValue("@QRCode", qrstring);
-                cmdh.Parameters.AddWithValue("@VehcileNo", Inp.OrderID);
+                cmdh.Parameters.AddWithValue("@VehcileNo", TruckNo);
                 cmdh.Parameters.AddWithValue("@UpdatedBy", Inp.UserId);
                 if ((conn.State == System.Data.ConnectionState.Closed)) {
                     conn.Open();
@@ -324,7 +326,9 @@ namespace CylinderRegisterAPI.Controllers {
                 this.GetPdfNew(UploadCount, Inp.UserId, custid);
                 this.SendMail(UploadCount.ToString());
                 this.UpdateSendMailSendStatus(Inp.UserId, custid);
-                this.postDataToSAP(Inp.OrderID, Inp.UserId, count.ToString());
+                if ((this.postDataToSAP(Inp.OrderID, Inp.UserId, count.ToString()) == "Failed")) {
+                    return this.BadRequest();
+                }
                 Output.StatusCode = "MSPLS00";
                 conn.Close();
                 return this.Ok(Output);
@@ -336,6 +340,7 @@ namespace CylinderRegisterAPI.Controllers {
             }
             finally {
                 conn.Close();
+                System.Threading.Monitor.Exit(ChallanLock);
             }
         }
         public string getUserType(string userid) {
@@ -355,6 +360,7 @@ namespace CylinderRegisterAPI.Controllers {
             }
             catch (System.Exception ex) {
                 conn.Close();
+                throw;
             }
             finally {
                 conn.Close();
@@ -466,6 +472,7 @@ namespace CylinderRegisterAPI.Controllers {
                 sda.Fill(dt);
             }
             catch (System.Data.SqlClient.SqlException ex) {
+                throw;
             }
             finally {
                 conn.Close();
@@ -508,7 +515,7 @@ namespace CylinderRegisterAPI.Controllers {
                                     CylinderRegisterAPI.Models.SAPSOOut sOStatus = ((CylinderRegisterAPI.Models.SAPSOOut)(Newtonsoft.Json.JsonConvert.DeserializeObject(jObject.ToString(), typeof(CylinderRegisterAPI.Models.SAPSOOut))));
                                     string respo = sOStatus.StatusCode;
                                     if ((respo == "MSPLS00")) {
-                                        result = "Success";
+                                        result = ((result == "Failed") ? result : "Success");
                                     }
                                     else {
                                         result = "Failed";
@@ -545,7 +552,7 @@ namespace CylinderRegisterAPI.Controllers {
                                     CylinderRegisterAPI.Models.SAPSOOut sOStatus = ((CylinderRegisterAPI.Models.SAPSOOut)(Newtonsoft.Json.JsonConvert.DeserializeObject(jObject.ToString(), typeof(CylinderRegisterAPI.Models.SAPSOOut))));
                                     string respo = sOStatus.StatusCode;
                                     if ((respo == "MSPLS00")) {
-                                        result = "Success";
+                                        result = ((result == "Failed") ? result : "Success");
                                     }
                                     else {
                                         result = "Failed";
@@ -558,7 +565,7 @@ namespace CylinderRegisterAPI.Controllers {
                 return result;
             }
             catch (System.Exception ex) {
-                return result;
+                throw;
             }
         }
         private void GetPdfNew_old(int slno, string entryby, string customerid) {
@@ -1261,8 +1268,11 @@ namespace CylinderRegisterAPI.Controllers {
                 m.Credentials = new System.Net.NetworkCredential("<smtp-user>", "<smtp-password>");
                 m.Timeout = 20000;
                 m.Send(msg);
+                msg.Dispose();
+                m.Dispose();
             }
             catch (System.Exception ex) {
+                throw;
             }
         }
         public System.Data.DataTable getDeliveryCylinderData(string entryby, string customerid) {
@@ -1281,6 +1291,7 @@ namespace CylinderRegisterAPI.Controllers {
                 sda.Fill(dt);
             }
             catch (System.Data.SqlClient.SqlException ex) {
+                throw;
             }
             finally {
                 conn.Close();
@@ -1304,6 +1315,7 @@ namespace CylinderRegisterAPI.Controllers {
             }
             catch (System.Exception ex) {
                 conn.Close();
+                throw;
             }
             finally {
                 conn.Close();

@@ -127,6 +127,38 @@ public class DeliveryTests
     }
 
     [Fact]
+    public async Task DeliveryWhoseChallanMailFailsIsNotReportedDone()
+    {
+        string tmp = Path.Combine(Api.RunFolder, "Maildir", "tmp");
+        Directory.Move(tmp, tmp + ".away");
+        File.WriteAllText(tmp, ""); // the mail stand-in can't keep the mail and answers an error
+        try
+        {
+            var reply = await Api.Post("Delivery/updateDeliverSlno", Delivery("20260001"));
+
+            Assert.Equal(HttpStatusCode.BadRequest, reply.Status);
+            Assert.All(Db.Query("SELECT MailSendStatus FROM CylinderTransaction_Log"), r => Assert.Equal("No", r["MailSendStatus"]));
+        }
+        finally
+        {
+            File.Delete(tmp);
+            Directory.Move(tmp + ".away", tmp);
+        }
+    }
+
+    [Theory]
+    [InlineData("B1", "M100")] // no quantity after the batch
+    [InlineData("B1_5", "")] // SAP refuses the material line and takes the pack line
+    public async Task DeliveryThatSapDoesNotTakeIsNotReportedDone(string batch, string material)
+    {
+        Db.Insert("Order_Details", new { OrderID = "20260001", Comodity = "1", CylinderType = "1", Quantity = "5", Source = "SAP", BatchNo = batch, SAPMaterialCode = material, SAPPackMaterialCode = "P100", SAPSONo = "SO1" });
+
+        var reply = await Api.Post("Delivery/updateDeliverSlno", Delivery("20260001"));
+
+        Assert.Equal(HttpStatusCode.BadRequest, reply.Status);
+    }
+
+    [Fact]
     public async Task DeliveryLackingTheOrderIsRefusedAndChangesNothing()
     {
         var reply = await Api.Post("Delivery/updateDeliverSlno", Delivery(null));
