@@ -4,8 +4,8 @@ namespace CylinderRegisterAPI.Controllers {
         private static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["GasBooking_DB"].ConnectionString;
         private static readonly object ChallanLock = new object();
         [CylinderRegisterAPI.Authentication.BasicAuthentication]
-        [System.Web.Http.HttpPostAttribute()]
-        public System.Web.Http.IHttpActionResult getAllDeliveryDetailsUserwise([System.Web.Http.FromBodyAttribute()] CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseInp ADInp) {
+        [System.Web.Http.HttpPost]
+        public System.Web.Http.IHttpActionResult getAllDeliveryDetailsUserwise([System.Web.Http.FromBody] CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseInp ADInp) {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string usertype = this.getUserType(ADInp?.UserID);
             DateTime today = System.Convert.ToDateTime(DateTime.Now.Date);
@@ -46,8 +46,7 @@ namespace CylinderRegisterAPI.Controllers {
                     query = (query + "INNER JOIN GasOrder_Master AS GM ON GM.OrderID = DM.OrderID ");
                     query = (query + "INNER JOIN Customer_Master AS CM ON GM.CustomerID = CM.UserID ");
                     query = (query + "LEFT JOIN DeliveryLocation_Master AS DLM ON DLM.SLNO = DM.CustomerLocationID ");
-                    query = (query + "LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and LM.UserI" +
-                        "D = @UserID ");
+                    query = (query + "LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and LM.UserID = @UserID ");
                     query = (query + "where(DM.Status IN(2) and DM.VehicleNo = \'NA\' ");
                     query = (query + "and DM.ExpDispatchDate = @ExpDispatchDate) ");
                     query = (query + "group by CM.CustomerName,CM.ContactNo,DM.OrderID,CM.CustomerName,DLM.FullAddress ");
@@ -110,8 +109,8 @@ namespace CylinderRegisterAPI.Controllers {
             }
         }
         [CylinderRegisterAPI.Authentication.BasicAuthentication]
-        [System.Web.Http.HttpPostAttribute()]
-        public System.Web.Http.IHttpActionResult getAllDeliveryDetailsOrderwise([System.Web.Http.FromBodyAttribute()] CylinderRegisterAPI.Models.AllDeliveryDetailsOrderWiseInp ADInp) {
+        [System.Web.Http.HttpPost]
+        public System.Web.Http.IHttpActionResult getAllDeliveryDetailsOrderwise([System.Web.Http.FromBody] CylinderRegisterAPI.Models.AllDeliveryDetailsOrderWiseInp ADInp) {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string usertype = this.getUserType(ADInp?.UserID);
             DateTime today = System.Convert.ToDateTime(DateTime.Now.Date);
@@ -137,8 +136,8 @@ namespace CylinderRegisterAPI.Controllers {
                     return this.BadRequest();
                 }
                 if ((usertype == "2")) {
-                    query = "    select CM.CustomerName,DM.OrderID,CM.ContactNo,CM.CompanyName as ContactPerson,C" +
-                        "A.FullAddress as CustomerAddress,C.Comodity,CT.CylinderType,sum(DM.DeliverQty)" +
+                    query = "    select CM.CustomerName,DM.OrderID,CM.ContactNo,CM.CompanyName as ContactPerson," +
+                        "CA.FullAddress as CustomerAddress,C.Comodity,CT.CylinderType,sum(DM.DeliverQty)" +
                         " as TotalQty,sum(DM.GALTETRACylinderQty) as GaltetraQty,SUM(DM.CustomerCylinderQty) as " +
                         "CustQty ";
                     query = (query + "  from DeliveryPlan_Master AS DM ");
@@ -147,16 +146,14 @@ namespace CylinderRegisterAPI.Controllers {
                     query = (query + "    LEFT JOIN DeliveryLocation_Master AS CA ON CA.SLNO = DM.CustomerLocationID ");
                     query = (query + "     INNEr JOIN Comodity_Master As C ON C.SLNO = DM.Comodity ");
                     query = (query + "     INNER JOIN CylinderType_Master AS CT ON CT.SLNO = DM.CylnderType ");
-                    query = (query + "      LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and L" +
-                        "M.UserID = @UserID ");
+                    query = (query + "      LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and LM.UserID = @UserID ");
                     query = (query + "      where DM.Status IN(3) and ");
                     query = (query + "      DM.ExpDispatchDate = @ExpDispatchDate and DM.OrderID = @OrderID  and DM.DriverName=@UserID ");
-                    query = (query + "      group by CM.CustomerName,CM.ContactNo,DM.OrderID,CM.CompanyName,C" +
-                        "A.FullAddress ,C.Comodity,CT.CylinderType");
+                    query = (query + "      group by CM.CustomerName,CM.ContactNo,DM.OrderID,CM.CompanyName,CA.FullAddress ,C.Comodity,CT.CylinderType");
                 }
                 else {
-                    query = "    select CM.CustomerName,DM.OrderID,CM.ContactNo,CM.CompanyName as ContactPerson,C" +
-                        "A.FullAddress as CustomerAddress,C.Comodity,CT.CylinderType,sum(DM.DeliverQty)" +
+                    query = "    select CM.CustomerName,DM.OrderID,CM.ContactNo,CM.CompanyName as ContactPerson," +
+                        "CA.FullAddress as CustomerAddress,C.Comodity,CT.CylinderType,sum(DM.DeliverQty)" +
                         " as TotalQty,sum(DM.GALTETRACylinderQty) as GaltetraQty,SUM(DM.CustomerCylinderQty) as " +
                         "CustQty ";
                     query = (query + "  from DeliveryPlan_Master AS DM ");
@@ -165,12 +162,10 @@ namespace CylinderRegisterAPI.Controllers {
                     query = (query + "    LEFT JOIN DeliveryLocation_Master AS CA ON CA.SLNO = DM.CustomerLocationID ");
                     query = (query + "     INNEr JOIN Comodity_Master As C ON C.SLNO = DM.Comodity ");
                     query = (query + "     INNER JOIN CylinderType_Master AS CT ON CT.SLNO = DM.CylnderType ");
-                    query = (query + "      LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and L" +
-                        "M.UserID = @UserID ");
+                    query = (query + "      LEFT JOIN LocationMapping_Master AS LM ON LM.Location = CM.Location and LM.UserID = @UserID ");
                     query = (query + "      where DM.Status IN(2) and ");
                     query = (query + "      DM.ExpDispatchDate = @ExpDispatchDate and DM.OrderID = @OrderID  and DM.DriverName=\'NA\' ");
-                    query = (query + "      group by CM.CustomerName,CM.ContactNo,DM.OrderID,CM.CompanyName,C" +
-                        "A.FullAddress ,C.Comodity,CT.CylinderType");
+                    query = (query + "      group by CM.CustomerName,CM.ContactNo,DM.OrderID,CM.CompanyName,CA.FullAddress ,C.Comodity,CT.CylinderType");
                 }
                 conn.Open();
                 System.Data.SqlClient.SqlCommand delCMD = new System.Data.SqlClient.SqlCommand(query, conn);
@@ -238,8 +233,8 @@ namespace CylinderRegisterAPI.Controllers {
             }
         }
         [CylinderRegisterAPI.Authentication.BasicAuthentication]
-        [System.Web.Http.HttpPostAttribute()]
-        public System.Web.Http.IHttpActionResult updateDeliverSlno([System.Web.Http.FromBodyAttribute()] CylinderRegisterAPI.Models.UpdateDeliverCylinderInp Inp) {
+        [System.Web.Http.HttpPost]
+        public System.Web.Http.IHttpActionResult updateDeliverSlno([System.Web.Http.FromBody] CylinderRegisterAPI.Models.UpdateDeliverCylinderInp Inp) {
             int count = 0;
             string usertype = this.getUserType(Inp?.UserId);
             string TruckNo = this.getUserVehicleNo(Inp?.UserId);
@@ -259,8 +254,8 @@ namespace CylinderRegisterAPI.Controllers {
                 foreach (CylinderRegisterAPI.Models.DeliverQRCode de in Inp.DeliverQRCode) {
                     count = (count + 1);
                     qrstring = (qrstring + (de.QRCode + ","));
-                    string query = ("Insert into CylinderTransaction_Log(QRCode, VehicleNo, EntryBy, EntryDate, TrnSt" +
-                        "atus,CustomerID,CustomerLocation,MailSendStatus) values(@QRCode,@VehicleNo,@EntryBy,getdate(),\'Delivered\',@CustomerID,@CustomerLocation,\'No\') ");
+                    string query = "Insert into CylinderTransaction_Log(QRCode, VehicleNo, EntryBy, EntryDate, TrnStatus,CustomerID,CustomerLocation,MailSendStatus)" +
+                        " values(@QRCode,@VehicleNo,@EntryBy,getdate(),\'Delivered\',@CustomerID,@CustomerLocation,\'No\') ";
                     conn.Open();
                     System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(query, conn);
                     cmd.Parameters.AddWithValue("@QRCode", de.QRCode ?? "");
@@ -283,8 +278,8 @@ namespace CylinderRegisterAPI.Controllers {
                     cmd1.ExecuteNonQuery();
                     conn.Close();
                 }
-                string hu = "Insert into QRCodeTransaction_Log(QRCode, VehcileNo, UpdatedBy, UpdatedDate, Status) v" +
-                    "alues(@QRCode,@VehcileNo,@UpdatedBy,getdate(),\'Delivered\') ";
+                string hu = "Insert into QRCodeTransaction_Log(QRCode, VehcileNo, UpdatedBy, UpdatedDate, Status)" +
+                    " values(@QRCode,@VehcileNo,@UpdatedBy,getdate(),\'Delivered\') ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand cmdh = new System.Data.SqlClient.SqlCommand(hu, conn);
                 cmdh.Parameters.AddWithValue("@QRCode", qrstring);
@@ -296,8 +291,7 @@ namespace CylinderRegisterAPI.Controllers {
                 cmdh.ExecuteNonQuery();
                 conn.Close();
                 if ((usertype == "2")) {
-                    string query1 = ("UPDATE  DeliveryPlan_Master  set Status=\'4\',DeliveryBy=@UserId,DeliveryDate=getdate()  where OrderID=@OrderID and Status IN(3) and Driv" +
-                        "erName=@UserId");
+                    string query1 = "UPDATE  DeliveryPlan_Master  set Status=\'4\',DeliveryBy=@UserId,DeliveryDate=getdate()  where OrderID=@OrderID and Status IN(3) and DriverName=@UserId";
                     conn.Open();
                     System.Data.SqlClient.SqlCommand cmd1 = new System.Data.SqlClient.SqlCommand(query1, conn);
                     cmd1.Parameters.AddWithValue("@UserId", Inp.UserId);
@@ -308,8 +302,7 @@ namespace CylinderRegisterAPI.Controllers {
                     cmd1.ExecuteNonQuery();
                     conn.Close();
                 } else {
-                    string query1 = ("UPDATE  DeliveryPlan_Master  set Status=\'4\',DeliveryBy=@UserId,DeliveryDate=getdate()  where OrderID=@OrderID and Status IN(2) and Driv" +
-                        "erName=\'NA\'");
+                    string query1 = "UPDATE  DeliveryPlan_Master  set Status=\'4\',DeliveryBy=@UserId,DeliveryDate=getdate()  where OrderID=@OrderID and Status IN(2) and DriverName=\'NA\'";
                     conn.Open();
                     System.Data.SqlClient.SqlCommand cmd1 = new System.Data.SqlClient.SqlCommand(query1, conn);
                     cmd1.Parameters.AddWithValue("@UserId", Inp.UserId);
@@ -462,8 +455,7 @@ namespace CylinderRegisterAPI.Controllers {
         public System.Data.DataTable getSAPData(string orderid) {
             string connection = ConnectionString;
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(connection);
-            string query = "SELECT * from Order_Details Where OrderID=@OrderID and Source=\'SA" +
-                "P\'";
+            string query = "SELECT * from Order_Details Where OrderID=@OrderID and Source=\'SAP\'";
             System.Data.SqlClient.SqlDataAdapter sda = new System.Data.SqlClient.SqlDataAdapter(query, conn);
             sda.SelectCommand.Parameters.AddWithValue("@OrderID", orderid ?? "");
             System.Data.DataTable dt = new System.Data.DataTable();
@@ -1325,8 +1317,8 @@ namespace CylinderRegisterAPI.Controllers {
             string custname = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
-                string query = "select top(1)VehicleNo from  CylinderTransaction_Log  WHERE  MailSendStatus = \'" +
-                    "No\' and EntryBy = @EntryBy and TrnStatus = \'Delivered\' and CustomerID IS NOT NULL ";
+                string query = "select top(1)VehicleNo from  CylinderTransaction_Log  WHERE  MailSendStatus = \'No\'" +
+                    " and EntryBy = @EntryBy and TrnStatus = \'Delivered\' and CustomerID IS NOT NULL ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(query, conn);
                 comm.Parameters.AddWithValue("@EntryBy", entryby ?? "");
