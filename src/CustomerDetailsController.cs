@@ -162,12 +162,12 @@ namespace CylinderRegisterAPI.Controllers
 
                         planDetails.Add(new PlanDetail
                         {
-                            OrderID = deliveryorderid.ToString(),
+                            OrderID = deliveryorderid,
                             SlotNo = lotno,
                             MaterialType = comodity,
                             GaltetraQty = galtetra,
-                            CustQty = customer.ToString(),
-                            Status = delstatus.ToString()
+                            CustQty = customer,
+                            Status = delstatus
 
 
                         });
@@ -181,12 +181,12 @@ namespace CylinderRegisterAPI.Controllers
 
                     planDetails.Add(new PlanDetail
                     {
-                        OrderID = deliveryorderid.ToString(),
+                        OrderID = deliveryorderid,
                         SlotNo = lotno,
                         MaterialType = comodity,
                         GaltetraQty = galtetra,
-                        CustQty = customer.ToString(),
-                        Status = delstatus.ToString()
+                        CustQty = customer,
+                        Status = delstatus
 
 
                     });

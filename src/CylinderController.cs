@@ -181,7 +181,7 @@ namespace CylinderRegisterAPI.Controllers
                 {
 
                 }
-                string dateTimeexpdeli = string.Format("{0:yyyy-MM-dd}", DateTime.ParseExact(EDD.ToString(), "dd-MM-yyyy", CultureInfo.InvariantCulture));
+                string dateTimeexpdeli = string.Format("{0:yyyy-MM-dd}", DateTime.ParseExact(EDD, "dd-MM-yyyy", CultureInfo.InvariantCulture));
                 string dscc = "Insert into  GasOrder_Master(OrderID, CustomerID, BookedBy, ModeOfTransport, EDD,IsCustomerCylinder,CustomerRemark,ReturnQty,BookedDate,Status) values(@OrderID,@CustomerID,@BookedBy,@Mode,@EDD,@IsCustomerCylinder,@Remark,@ReturnQty,getdate(),'1') ";
                 con.Open();
                 SqlTransaction tran = con.BeginTransaction();

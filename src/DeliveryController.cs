@@ -8,10 +8,7 @@ namespace CylinderRegisterAPI.Controllers {
         public System.Web.Http.IHttpActionResult getAllDeliveryDetailsUserwise([System.Web.Http.FromBody] CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseInp ADInp) {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string usertype = this.getUserType(ADInp?.UserID);
-            DateTime today = System.Convert.ToDateTime(DateTime.Now.Date);
-            string dt = today.Date.ToString("dd-MM-yyyy");
-            DateTime dtS = DateTime.ParseExact(dt, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            string dtSs = dtS.Date.ToString("yyyy-MM-dd");
+            string today = DateTime.Today.ToString("yyyy-MM-dd");
             CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseOut Output = new CylinderRegisterAPI.Models.AllDeliveryDetailsUserWiseOut();
             System.Collections.Generic.List<CylinderRegisterAPI.Models.DelDetail> delList = new System.Collections.Generic.List<CylinderRegisterAPI.Models.DelDetail>();
             try {
@@ -53,7 +50,7 @@ namespace CylinderRegisterAPI.Controllers {
                 }
                 conn.Open();
                 System.Data.SqlClient.SqlCommand delCMD = new System.Data.SqlClient.SqlCommand(query, conn);
-                delCMD.Parameters.AddWithValue("@ExpDispatchDate", dtSs);
+                delCMD.Parameters.AddWithValue("@ExpDispatchDate", today);
                 delCMD.Parameters.AddWithValue("@UserID", ADInp.UserID);
                 System.Data.SqlClient.SqlDataReader delReader = delCMD.ExecuteReader();
                 if (delReader.HasRows) {
@@ -72,8 +69,8 @@ namespace CylinderRegisterAPI.Controllers {
                                 CustomerName = CustomerName,
                                 OrderID = OrderID,
                                 ContactNo = ContactNo,
-                                ContactPerson = ContactPerson.ToString(),
-                                CustomerAddress = CustomeAddress.ToString(),
+                                ContactPerson = ContactPerson,
+                                CustomerAddress = CustomeAddress,
                                  TotalQty = TotalQty.ToString(),
                                 GALTETRAQty = GaltetraQty.ToString(),
                                 CustQty = CustQty.ToString()
@@ -88,8 +85,8 @@ namespace CylinderRegisterAPI.Controllers {
                             CustomerName = CustomerName,
                             OrderID = OrderID,
                             ContactNo = ContactNo,
-                            ContactPerson = ContactPerson.ToString(),
-                            CustomerAddress = CustomeAddress.ToString(),
+                            ContactPerson = ContactPerson,
+                            CustomerAddress = CustomeAddress,
                              TotalQty = TotalQty.ToString(),
                             GALTETRAQty = GaltetraQty.ToString(),
                             CustQty = CustQty.ToString()
@@ -113,10 +110,7 @@ namespace CylinderRegisterAPI.Controllers {
         public System.Web.Http.IHttpActionResult getAllDeliveryDetailsOrderwise([System.Web.Http.FromBody] CylinderRegisterAPI.Models.AllDeliveryDetailsOrderWiseInp ADInp) {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string usertype = this.getUserType(ADInp?.UserID);
-            DateTime today = System.Convert.ToDateTime(DateTime.Now.Date);
-            string dt = today.Date.ToString("dd-MM-yyyy");
-            DateTime dtS = DateTime.ParseExact(dt, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            string dtSs = dtS.Date.ToString("yyyy-MM-dd");
+            string today = DateTime.Today.ToString("yyyy-MM-dd");
             CylinderRegisterAPI.Models.AllDeliveryDetailsOrderWiseOut Output = new CylinderRegisterAPI.Models.AllDeliveryDetailsOrderWiseOut();
             System.Collections.Generic.List<CylinderRegisterAPI.Models.DelODetail> delList = new System.Collections.Generic.List<CylinderRegisterAPI.Models.DelODetail>();
             try {
@@ -170,7 +164,7 @@ namespace CylinderRegisterAPI.Controllers {
                 conn.Open();
                 System.Data.SqlClient.SqlCommand delCMD = new System.Data.SqlClient.SqlCommand(query, conn);
                 delCMD.Parameters.AddWithValue("@UserID", ADInp.UserID);
-                delCMD.Parameters.AddWithValue("@ExpDispatchDate", dtSs);
+                delCMD.Parameters.AddWithValue("@ExpDispatchDate", today);
                 delCMD.Parameters.AddWithValue("@OrderID", ADInp.OrderID ?? "");
                 System.Data.SqlClient.SqlDataReader delReader = delCMD.ExecuteReader();
                 if (delReader.HasRows) {
@@ -192,8 +186,8 @@ namespace CylinderRegisterAPI.Controllers {
                                 CustomerName = CustomerName,
                                 OrderID = OrderID,
                                 ContactNo = ContactNo,
-                                ContactPerson = ContactPerson.ToString(),
-                                CustomerAddress = CustomeAddress.ToString(),
+                                ContactPerson = ContactPerson,
+                                CustomerAddress = CustomeAddress,
                                 Comodity = Comodity,
                                 CylinderType = CylinderType,
                                 TotalQty = TotalQty.ToString(),
@@ -210,8 +204,8 @@ namespace CylinderRegisterAPI.Controllers {
                             CustomerName = CustomerName,
                             OrderID = OrderID,
                             ContactNo = ContactNo,
-                            ContactPerson = ContactPerson.ToString(),
-                            CustomerAddress = CustomeAddress.ToString(),
+                            ContactPerson = ContactPerson,
+                            CustomerAddress = CustomeAddress,
                             Comodity = Comodity,
                             CylinderType = CylinderType,
                             TotalQty = TotalQty.ToString(),
@@ -250,7 +244,6 @@ namespace CylinderRegisterAPI.Controllers {
                             || (string.IsNullOrEmpty(Inp?.Comodity) || string.IsNullOrEmpty(Inp?.CylinderType))))) {
                     return this.BadRequest();
                 }
-                System.Collections.Generic.List<CylinderRegisterAPI.Models.DeliverQRCode> delList = new System.Collections.Generic.List<CylinderRegisterAPI.Models.DeliverQRCode>();
                 foreach (CylinderRegisterAPI.Models.DeliverQRCode de in Inp.DeliverQRCode) {
                     count = (count + 1);
                     qrstring = (qrstring + (de.QRCode + ","));
@@ -453,8 +446,7 @@ namespace CylinderRegisterAPI.Controllers {
             return custloc;
         }
         public System.Data.DataTable getSAPData(string orderid) {
-            string connection = ConnectionString;
-            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(connection);
+            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string query = "SELECT * from Order_Details Where OrderID=@OrderID and Source=\'SAP\'";
             System.Data.SqlClient.SqlDataAdapter sda = new System.Data.SqlClient.SqlDataAdapter(query, conn);
             sda.SelectCommand.Parameters.AddWithValue("@OrderID", orderid ?? "");
@@ -483,30 +475,24 @@ namespace CylinderRegisterAPI.Controllers {
                             request.Method = "POST";
                             request.ContentType = "application/json";
                             request.Headers["Authorization"] = ("Basic " + System.Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("<sap-api-user>:<sap-api-password>")));
-                            string postData = "";
-                            postData = "{ ";
+                            string postData = "{ ";
                             postData = (postData + ("\"MaterialCode\": \"" + (dr["SAPMaterialCode"].ToString() + "\",")));
                             postData = (postData + ("\"SONo\": \"" + (dr["SAPSONo"].ToString() + "\",")));
                             postData = (postData + "\"ItemNo\": \"10\",");
                             postData = (postData + "\"ShipPoint\": \"GD01\",");
-                            postData = (postData + ("\"DeliverQty\": \"" + (values[1].ToString() + "\",")));
-                            postData = (postData + ("\"PickQty\": \"" + (values[1].ToString() + "\",")));
+                            postData = (postData + ("\"DeliverQty\": \"" + (values[1] + "\",")));
+                            postData = (postData + ("\"PickQty\": \"" + (values[1] + "\",")));
                             postData = (postData + ("\"MaterialBatch\": \"" + (dr["BatchNo"].ToString() + "\",")));
                             postData = (postData + ("\"APP_USER\": \"" + (userid + "\"")));
                             postData = (postData + "}");
-                            string responseStatus = "";
                             using (System.IO.StreamWriter requestWriter = new System.IO.StreamWriter(request.GetRequestStream())) {
                                 requestWriter.Write(postData);
                                 requestWriter.Flush();
                                 requestWriter.Close();
-                                System.Net.HttpWebResponse response = ((System.Net.HttpWebResponse)(request.GetResponse()));
-                                System.Collections.Generic.List<CylinderRegisterAPI.Models.SAPSODetail> statuslist = new System.Collections.Generic.List<CylinderRegisterAPI.Models.SAPSODetail>();
+                                System.Net.WebResponse response = request.GetResponse();
                                 using (System.IO.StreamReader responseReader = new System.IO.StreamReader(response.GetResponseStream())) {
-                                    responseStatus = responseReader.ReadToEnd();
-                                    var jObject = Newtonsoft.Json.Linq.JObject.Parse(responseStatus);
-                                    CylinderRegisterAPI.Models.SAPSOOut sOStatus = ((CylinderRegisterAPI.Models.SAPSOOut)(Newtonsoft.Json.JsonConvert.DeserializeObject(jObject.ToString(), typeof(CylinderRegisterAPI.Models.SAPSOOut))));
-                                    string respo = sOStatus.StatusCode;
-                                    if ((respo == "MSPLS00")) {
+                                    CylinderRegisterAPI.Models.SAPSOOut sOStatus = Newtonsoft.Json.JsonConvert.DeserializeObject<CylinderRegisterAPI.Models.SAPSOOut>(responseReader.ReadToEnd());
+                                    if ((sOStatus.StatusCode == "MSPLS00")) {
                                         result = ((result == "Failed") ? result : "Success");
                                     }
                                     else {
@@ -520,8 +506,7 @@ namespace CylinderRegisterAPI.Controllers {
                             request.Method = "POST";
                             request.ContentType = "application/json";
                             request.Headers["Authorization"] = ("Basic " + System.Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("<sap-api-user>:<sap-api-password>")));
-                            string postData = "";
-                            postData = "{ ";
+                            string postData = "{ ";
                             postData = (postData + ("\"MaterialCode\": \"" + (dr["SAPPackMaterialCode"].ToString() + "\",")));
                             postData = (postData + ("\"SONo\": \"" + (dr["SAPSONo"].ToString() + "\",")));
                             postData = (postData + "\"ItemNo\": \"20\",");
@@ -531,19 +516,14 @@ namespace CylinderRegisterAPI.Controllers {
                             postData = (postData + "\"MaterialBatch\": \"\",");
                             postData = (postData + ("\"APP_USER\": \"" + (userid + "\"")));
                             postData = (postData + "}");
-                            string responseStatus = "";
                             using (System.IO.StreamWriter requestWriter = new System.IO.StreamWriter(request.GetRequestStream())) {
                                 requestWriter.Write(postData);
                                 requestWriter.Flush();
                                 requestWriter.Close();
-                                System.Net.HttpWebResponse response = ((System.Net.HttpWebResponse)(request.GetResponse()));
-                                System.Collections.Generic.List<CylinderRegisterAPI.Models.SAPSODetail> statuslist = new System.Collections.Generic.List<CylinderRegisterAPI.Models.SAPSODetail>();
+                                System.Net.WebResponse response = request.GetResponse();
                                 using (System.IO.StreamReader responseReader = new System.IO.StreamReader(response.GetResponseStream())) {
-                                    responseStatus = responseReader.ReadToEnd();
-                                    var jObject = Newtonsoft.Json.Linq.JObject.Parse(responseStatus);
-                                    CylinderRegisterAPI.Models.SAPSOOut sOStatus = ((CylinderRegisterAPI.Models.SAPSOOut)(Newtonsoft.Json.JsonConvert.DeserializeObject(jObject.ToString(), typeof(CylinderRegisterAPI.Models.SAPSOOut))));
-                                    string respo = sOStatus.StatusCode;
-                                    if ((respo == "MSPLS00")) {
+                                    CylinderRegisterAPI.Models.SAPSOOut sOStatus = Newtonsoft.Json.JsonConvert.DeserializeObject<CylinderRegisterAPI.Models.SAPSOOut>(responseReader.ReadToEnd());
+                                    if ((sOStatus.StatusCode == "MSPLS00")) {
                                         result = ((result == "Failed") ? result : "Success");
                                     }
                                     else {
@@ -1228,12 +1208,8 @@ namespace CylinderRegisterAPI.Controllers {
         }
         public void SendMail(string slno) {
             try {
-                string subject = "";
-                string mailbody = "";
-                string smtpuser = "";
-                mailbody = "";
-                subject = "Delivery Challan";
-                mailbody = "<table width=\"750px\"  cellspacing=\"0\" cellpadding=\"0\" style=\"background-image: url(\'https://portal.example/images/Logo/Logo Full.jpg\');padding-bottom:30px;background-repeat: no-repeat;background-size:cover;\">";
+                string subject = "Delivery Challan";
+                string mailbody = "<table width=\"750px\"  cellspacing=\"0\" cellpadding=\"0\" style=\"background-image: url(\'https://portal.example/images/Logo/Logo Full.jpg\');padding-bottom:30px;background-repeat: no-repeat;background-size:cover;\">";
                 mailbody = (mailbody + "<tr><td><p style=\"padding-left:120px;line-height:24px;font-family: \'Lato\', sans-serif;font-weight:400;font-size:18px;margin-top:100px\">Dear Sir,<br><br>");
                 mailbody = (mailbody + "<p style=\"padding-left:120px;line-height:24px;font-family: \'Lato\', sans-serif;font-size:18px;\">Greetings from GALTETRA Gases Limited !!</p>");
                 mailbody = (mailbody + "<p style=\"padding-left:120px;line-height:24px;font-family: \'Lato\', sans-serif;font-size:18px;\">We hope that your journey with us was fulfilling so far.</p>");
@@ -1268,8 +1244,7 @@ namespace CylinderRegisterAPI.Controllers {
             }
         }
         public System.Data.DataTable getDeliveryCylinderData(string entryby, string customerid) {
-            string connection = ConnectionString;
-            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(connection);
+            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             string query = "SELECT distinct CL.QRCode from CylinderTransaction_Log AS CL ";
             query = (query + "INNER JOIN Login_Master AS LM ON CL.EntryBy = LM.UserID ");
             query = (query + "INNER JOIN Customer_Master AS CM ON CL.CustomerID = CM.UserID ");

@@ -76,8 +76,4 @@ namespace CylinderRegisterAPI.Models
     {
         public string StatusCode { get; set; }
     }
-
-    public class SAPSODetail
-    {
-    }
 }
