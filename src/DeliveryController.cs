@@ -555,9 +555,9 @@ namespace CylinderRegisterAPI.Controllers {
             iTextSharp.text.Rectangle pageSize = new iTextSharp.text.Rectangle(400f, 300f);
             iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.TIMES_ROMAN, iTextSharp.text.pdf.BaseFont.CP1252, false);
             iTextSharp.text.Font times = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9);
-            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, 0, iTextSharp.text.BaseColor.RED);
-            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.PINK);
-            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.BLUE);
+            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
+            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.PINK);
+            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLUE);
             iTextSharp.text.Font f = iTextSharp.text.FontFactory.GetFont("georgia", 10);
             iTextSharp.text.Font d = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 24, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
             iTextSharp.text.Font dcnumber1 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 18, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
@@ -607,7 +607,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass1.PaddingTop = 300f;
             string msg123 = "Delivery CHALLAN";
             iTextSharp.text.pdf.PdfPCell emacellpass1 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg123, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                     VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
                 };
             emacellpass1.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
@@ -624,7 +624,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass2.PaddingTop = 300f;
             string msg124 = "Cylinder Details(Total Count:" + dt.Rows.Count.ToString() + ")";
             iTextSharp.text.pdf.PdfPCell emacellpass2 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg124, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                     VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
                 };
             emacellpass2.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
@@ -706,21 +706,21 @@ namespace CylinderRegisterAPI.Controllers {
             else {
                 string qrno = "SL NO";
                 iTextSharp.text.pdf.PdfPCell cell4 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell4.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
                 table.AddCell(cell4);
                 string qrno1 = "Product Type";
                 iTextSharp.text.pdf.PdfPCell cell5 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno1, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell5.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
                 table.AddCell(cell5);
                 string qrno2 = "Cylinder Type";
                 iTextSharp.text.pdf.PdfPCell cell6 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno2, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell6.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
@@ -777,9 +777,9 @@ namespace CylinderRegisterAPI.Controllers {
             iTextSharp.text.Rectangle pageSize = new iTextSharp.text.Rectangle(400f, 300f);
             iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.TIMES_ROMAN, iTextSharp.text.pdf.BaseFont.CP1252, false);
             iTextSharp.text.Font times = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9);
-            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, 0, iTextSharp.text.BaseColor.RED);
-            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.PINK);
-            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.BLUE);
+            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
+            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.PINK);
+            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLUE);
             iTextSharp.text.Font f = iTextSharp.text.FontFactory.GetFont("georgia", 10);
             iTextSharp.text.Font d = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 24, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
             iTextSharp.text.Font dcnumber1 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 18, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
@@ -829,7 +829,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass1.PaddingTop = 300f;
             string msg123 = "Delivery CHALLAN";
             iTextSharp.text.pdf.PdfPCell emacellpass1 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg123, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                     VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
                 };
             emacellpass1.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
@@ -846,7 +846,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass2.PaddingTop = 300f;
             string msg124 = "Cylinder Details(Total Count:" + dt.Rows.Count.ToString() + ")";
             iTextSharp.text.pdf.PdfPCell emacellpass2 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg124, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                    VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
             };
             emacellpass2.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
@@ -928,28 +928,28 @@ namespace CylinderRegisterAPI.Controllers {
             else {
                 string qrno = "QR NO";
                 iTextSharp.text.pdf.PdfPCell cell4 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                 };
                 cell4.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
                 table.AddCell(cell4);
                 string qrno1 = "Cylinder No";
                 iTextSharp.text.pdf.PdfPCell cell5 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno1, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell5.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
                 table.AddCell(cell5);
                 string qrno2 = "Product Type";
                 iTextSharp.text.pdf.PdfPCell cell6 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno2, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell6.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
                 table.AddCell(cell6);
                 string qrno3 = "Cylinder Type";
                 iTextSharp.text.pdf.PdfPCell cell7 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(qrno3, dcnumber1))) {
-                        HorizontalAlignment = 0,
+                        HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT,
                         VerticalAlignment = iTextSharp.text.Element.ALIGN_BASELINE
                     };
                 cell7.BackgroundColor = iTextSharp.text.BaseColor.LIGHT_GRAY;
@@ -1008,9 +1008,9 @@ namespace CylinderRegisterAPI.Controllers {
             iTextSharp.text.Rectangle pageSize = new iTextSharp.text.Rectangle(400f, 300f);
             iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.TIMES_ROMAN, iTextSharp.text.pdf.BaseFont.CP1252, false);
             iTextSharp.text.Font times = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9);
-            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, 0, iTextSharp.text.BaseColor.RED);
-            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.PINK);
-            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, 0, iTextSharp.text.BaseColor.BLUE);
+            iTextSharp.text.Font font12 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 12, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
+            iTextSharp.text.Font font2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.PINK);
+            iTextSharp.text.Font font3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLUE);
             iTextSharp.text.Font f = iTextSharp.text.FontFactory.GetFont("georgia", 10);
             iTextSharp.text.Font d = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 24, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
             iTextSharp.text.Font dcnumber1 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, 18, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
@@ -1060,7 +1060,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass1.PaddingTop = 300f;
             string msg123 = "Delivery CHALLAN";
             iTextSharp.text.pdf.PdfPCell emacellpass1 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg123, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                     VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
                 };
             emacellpass1.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
@@ -1077,7 +1077,7 @@ namespace CylinderRegisterAPI.Controllers {
             emapass2.PaddingTop = 300f;
             string msg124 = "Cylinder Details";
             iTextSharp.text.pdf.PdfPCell emacellpass2 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(new iTextSharp.text.Chunk(msg124, dcnumber1))) {
-                    HorizontalAlignment = 1,
+                    HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER,
                     VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE
                 };
             emacellpass2.BackgroundColor = iTextSharp.text.BaseColor.GRAY;
