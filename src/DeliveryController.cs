@@ -20,7 +20,7 @@ namespace CylinderRegisterAPI.Controllers {
                 string OrderID = "";
                 string ContactNo = "";
                 string ContactPerson = "";
-                string CustomeAddress = "";
+                string CustomerAddress = "";
                 string query = "";
                 if (string.IsNullOrEmpty(ADInp?.UserID)) {
                     return this.BadRequest();
@@ -59,7 +59,7 @@ namespace CylinderRegisterAPI.Controllers {
                         CustomerName = delReader["CustomerName"].ToString();
                         OrderID = delReader["OrderID"].ToString();
                         ContactNo = delReader["ContactNo"].ToString();
-                        CustomeAddress = delReader["CustomerAddress"].ToString();
+                        CustomerAddress = delReader["CustomerAddress"].ToString();
                         TotalQty = System.Convert.ToInt32(delReader["TotalQty"].ToString());
                         GaltetraQty = System.Convert.ToInt32(delReader["GaltetraQty"].ToString());
                         CustQty = System.Convert.ToInt32(delReader["CustQty"].ToString());
@@ -70,7 +70,7 @@ namespace CylinderRegisterAPI.Controllers {
                                 OrderID = OrderID,
                                 ContactNo = ContactNo,
                                 ContactPerson = ContactPerson,
-                                CustomerAddress = CustomeAddress,
+                                CustomerAddress = CustomerAddress,
                                  TotalQty = TotalQty.ToString(),
                                 GALTETRAQty = GaltetraQty.ToString(),
                                 CustQty = CustQty.ToString()
@@ -86,7 +86,7 @@ namespace CylinderRegisterAPI.Controllers {
                             OrderID = OrderID,
                             ContactNo = ContactNo,
                             ContactPerson = ContactPerson,
-                            CustomerAddress = CustomeAddress,
+                            CustomerAddress = CustomerAddress,
                              TotalQty = TotalQty.ToString(),
                             GALTETRAQty = GaltetraQty.ToString(),
                             CustQty = CustQty.ToString()
@@ -122,7 +122,7 @@ namespace CylinderRegisterAPI.Controllers {
                 string OrderID = "";
                 string ContactNo = "";
                 string ContactPerson = "";
-                string CustomeAddress = "";
+                string CustomerAddress = "";
                 string Comodity = "";
                 string CylinderType = "";
                 string query = "";
@@ -174,7 +174,7 @@ namespace CylinderRegisterAPI.Controllers {
                         OrderID = delReader["OrderID"].ToString();
                         ContactNo = delReader["ContactNo"].ToString();
                         ContactPerson = delReader["ContactPerson"].ToString();
-                        CustomeAddress = delReader["CustomerAddress"].ToString();
+                        CustomerAddress = delReader["CustomerAddress"].ToString();
                         Comodity = delReader["Comodity"].ToString();
                         CylinderType = delReader["CylinderType"].ToString();
                         TotalQty = System.Convert.ToInt32(delReader["TotalQty"].ToString());
@@ -187,7 +187,7 @@ namespace CylinderRegisterAPI.Controllers {
                                 OrderID = OrderID,
                                 ContactNo = ContactNo,
                                 ContactPerson = ContactPerson,
-                                CustomerAddress = CustomeAddress,
+                                CustomerAddress = CustomerAddress,
                                 Comodity = Comodity,
                                 CylinderType = CylinderType,
                                 TotalQty = TotalQty.ToString(),
@@ -205,7 +205,7 @@ namespace CylinderRegisterAPI.Controllers {
                             OrderID = OrderID,
                             ContactNo = ContactNo,
                             ContactPerson = ContactPerson,
-                            CustomerAddress = CustomeAddress,
+                            CustomerAddress = CustomerAddress,
                             Comodity = Comodity,
                             CylinderType = CylinderType,
                             TotalQty = TotalQty.ToString(),
@@ -271,10 +271,10 @@ namespace CylinderRegisterAPI.Controllers {
                     cmd1.ExecuteNonQuery();
                     conn.Close();
                 }
-                string hu = "Insert into QRCodeTransaction_Log(QRCode, VehcileNo, UpdatedBy, UpdatedDate, Status)" +
+                string qrlogquery = "Insert into QRCodeTransaction_Log(QRCode, VehcileNo, UpdatedBy, UpdatedDate, Status)" +
                     " values(@QRCode,@VehcileNo,@UpdatedBy,getdate(),\'Delivered\') ";
                 conn.Open();
-                System.Data.SqlClient.SqlCommand cmdh = new System.Data.SqlClient.SqlCommand(hu, conn);
+                System.Data.SqlClient.SqlCommand cmdh = new System.Data.SqlClient.SqlCommand(qrlogquery, conn);
                 cmdh.Parameters.AddWithValue("@QRCode", qrstring);
                 cmdh.Parameters.AddWithValue("@VehcileNo", TruckNo);
                 cmdh.Parameters.AddWithValue("@UpdatedBy", Inp.UserId);
@@ -306,8 +306,8 @@ namespace CylinderRegisterAPI.Controllers {
                     cmd1.ExecuteNonQuery();
                     conn.Close();
                 }
-                System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"]);
-                System.IO.FileInfo[] Files = d.GetFiles("*", System.IO.SearchOption.AllDirectories);
+                System.IO.DirectoryInfo challanFolder = new System.IO.DirectoryInfo(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"]);
+                System.IO.FileInfo[] Files = challanFolder.GetFiles("*", System.IO.SearchOption.AllDirectories);
                 int UploadCount = (Files.Length + 1);
                 this.GetPdfNew(UploadCount, Inp.UserId, custid);
                 this.SendMail(UploadCount.ToString());
@@ -354,7 +354,7 @@ namespace CylinderRegisterAPI.Controllers {
             return usertype;
         }
         public string getUserVehicleNo(string userid) {
-            string usertype = "";
+            string vehicleno = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select VehicleNo from Vehicle_Master where DriverID=@DriverID  ";
@@ -363,10 +363,10 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@DriverID", userid ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    usertype = read["VehicleNo"].ToString();
+                    vehicleno = read["VehicleNo"].ToString();
                 }
                 conn.Close();
-                return usertype;
+                return vehicleno;
             }
             catch (System.Exception ex) {
                 conn.Close();
@@ -374,7 +374,7 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return usertype;
+            return vehicleno;
         }
         public string getDriverName(string userid) {
             string driname = "";
@@ -542,7 +542,7 @@ namespace CylinderRegisterAPI.Controllers {
         }
         private void GetPdfNew_old(int slno, string entryby, string customerid) {
             System.Data.DataTable dt = this.getDeliveryCylinderData(entryby, customerid);
-            string trucknumber = this.getTruckbumber(entryby);
+            string trucknumber = this.getTruckNumber(entryby);
             string drivername = this.getDriverName(entryby);
             string custname = this.getCustomerName(customerid);
             iTextSharp.text.Chunk c = new iTextSharp.text.Chunk(new iTextSharp.text.pdf.draw.VerticalPositionMark());
@@ -764,7 +764,7 @@ namespace CylinderRegisterAPI.Controllers {
         }
         private void GetPdfNew(int slno, string entryby, string customerid) {
             System.Data.DataTable dt = this.getDeliveryCylinderData(entryby, customerid);
-            string trucknumber = this.getTruckbumber(entryby);
+            string trucknumber = this.getTruckNumber(entryby);
             string drivername = this.getDriverName(entryby);
             string custname = this.getCustomerName(customerid);
             iTextSharp.text.Chunk c = new iTextSharp.text.Chunk(new iTextSharp.text.pdf.draw.VerticalPositionMark());
@@ -996,7 +996,7 @@ namespace CylinderRegisterAPI.Controllers {
         }
         private void GetPdfNew1(int slno, string entryby, string customerid) {
             System.Data.DataTable dt = this.getDeliveryCylinderData(entryby, customerid);
-            string trucknumber = this.getTruckbumber(entryby);
+            string trucknumber = this.getTruckNumber(entryby);
             string custname = this.getCustomerName(customerid);
             iTextSharp.text.Chunk c = new iTextSharp.text.Chunk(new iTextSharp.text.pdf.draw.VerticalPositionMark());
             iTextSharp.text.Phrase para = new iTextSharp.text.Phrase();
@@ -1229,15 +1229,15 @@ namespace CylinderRegisterAPI.Controllers {
                 System.Net.Mail.Attachment attach = new System.Net.Mail.Attachment(System.Configuration.ConfigurationManager.AppSettings["ChallanFolder"] + slno + ".pdf");
                 attach.Name = slno + ".pdf";
                 msg.Attachments.Add(attach);
-                System.Net.Mail.SmtpClient m = new System.Net.Mail.SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], System.Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
-                m.EnableSsl = true;
-                m.UseDefaultCredentials = false;
-                m.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
-                m.Credentials = new System.Net.NetworkCredential("<smtp-user>", "<smtp-password>");
-                m.Timeout = 20000;
-                m.Send(msg);
+                System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], System.Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
+                client.EnableSsl = true;
+                client.UseDefaultCredentials = false;
+                client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
+                client.Credentials = new System.Net.NetworkCredential("<smtp-user>", "<smtp-password>");
+                client.Timeout = 20000;
+                client.Send(msg);
                 msg.Dispose();
-                m.Dispose();
+                client.Dispose();
             }
             catch (System.Exception ex) {
                 throw;
@@ -1288,8 +1288,8 @@ namespace CylinderRegisterAPI.Controllers {
                 conn.Close();
             }
         }
-        public string getTruckbumber(string entryby) {
-            string custname = "";
+        public string getTruckNumber(string entryby) {
+            string trucknumber = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select top(1)VehicleNo from  CylinderTransaction_Log  WHERE  MailSendStatus = \'No\'" +
@@ -1299,10 +1299,10 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@EntryBy", entryby ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["VehicleNo"].ToString();
+                    trucknumber = read["VehicleNo"].ToString();
                 }
                 conn.Close();
-                return custname;
+                return trucknumber;
             }
             catch (System.Exception ex) {
                 conn.Close();
@@ -1310,7 +1310,7 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname;
+            return trucknumber;
         }
         public string getCustomerName(string customerid) {
             string custname = "";
@@ -1336,7 +1336,7 @@ namespace CylinderRegisterAPI.Controllers {
             return custname;
         }
         public string getProductType(string qrcode) {
-            string custname = "";
+            string producttype = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select ServiceOfCylinder from  Cylinder_Master  WHERE  QRCode = @QRCode  ";
@@ -1345,10 +1345,10 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@QRCode", qrcode ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["ServiceOfCylinder"].ToString();
+                    producttype = read["ServiceOfCylinder"].ToString();
                 }
                 conn.Close();
-                return custname;
+                return producttype;
             }
             catch (System.Exception ex) {
                 conn.Close();
@@ -1356,10 +1356,10 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname;
+            return producttype;
         }
         public string getCylType(string qrcode) {
-            string custname = "";
+            string cyltype = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select Capacity from  Cylinder_Master  WHERE  QRCode = @QRCode  ";
@@ -1368,10 +1368,10 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@QRCode", qrcode ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["Capacity"].ToString();
+                    cyltype = read["Capacity"].ToString();
                 }
                 conn.Close();
-                return custname;
+                return cyltype;
             }
             catch (System.Exception ex) {
                 conn.Close();
@@ -1379,10 +1379,10 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname;
+            return cyltype;
         }
         public string getGaltetraSlno(string qrcode) {
-            string custname = "";
+            string galtetraslno = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select GALTETRACode from  Cylinder_Master  WHERE  QRCode = @QRCode  ";
@@ -1391,10 +1391,10 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@QRCode", qrcode ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["GALTETRACode"].ToString();
+                    galtetraslno = read["GALTETRACode"].ToString();
                 }
                 conn.Close();
-                return custname;
+                return galtetraslno;
             }
             catch (System.Exception ex) {
                 conn.Close();
@@ -1402,11 +1402,11 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname;
+            return galtetraslno;
         }
         public string getLocation1(string entryby) {
-            string custname = "";
-            string custname1 = "";
+            string depotcode = "";
+            string location = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select DeportID from  DeportUser_Mapping  WHERE  UserID = @UserID  ";
@@ -1415,16 +1415,16 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@UserID", entryby ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["DeportID"].ToString();
+                    depotcode = read["DeportID"].ToString();
                 }
                 conn.Close();
                 string query1 = "select Location1 from  DepotLocation_Master  WHERE  DCode = @DCode  ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand comm1 = new System.Data.SqlClient.SqlCommand(query1, conn);
-                comm1.Parameters.AddWithValue("@DCode", custname);
+                comm1.Parameters.AddWithValue("@DCode", depotcode);
                 System.Data.SqlClient.SqlDataReader read1 = comm1.ExecuteReader();
                 if (read1.Read()) {
-                    custname1 = read1["Location1"].ToString();
+                    location = read1["Location1"].ToString();
                 }
             }
             catch (System.Exception ex) {
@@ -1433,11 +1433,11 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname1;
+            return location;
         }
         public string getLocation2(string entryby) {
-            string custname = "";
-            string custname1 = "";
+            string depotcode = "";
+            string location = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select DeportID from  DeportUser_Mapping  WHERE  UserID = @UserID  ";
@@ -1446,16 +1446,16 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@UserID", entryby ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["DeportID"].ToString();
+                    depotcode = read["DeportID"].ToString();
                 }
                 conn.Close();
                 string query1 = "select Location2 from  DepotLocation_Master  WHERE  DCode = @DCode  ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand comm1 = new System.Data.SqlClient.SqlCommand(query1, conn);
-                comm1.Parameters.AddWithValue("@DCode", custname);
+                comm1.Parameters.AddWithValue("@DCode", depotcode);
                 System.Data.SqlClient.SqlDataReader read1 = comm1.ExecuteReader();
                 if (read1.Read()) {
-                    custname1 = read1["Location2"].ToString();
+                    location = read1["Location2"].ToString();
                 }
             }
             catch (System.Exception ex) {
@@ -1464,11 +1464,11 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname1;
+            return location;
         }
         public string getLocation3(string entryby) {
-            string custname = "";
-            string custname1 = "";
+            string depotcode = "";
+            string location = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select DeportID from  DeportUser_Mapping  WHERE  UserID = @UserID  ";
@@ -1477,16 +1477,16 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@UserID", entryby ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["DeportID"].ToString();
+                    depotcode = read["DeportID"].ToString();
                 }
                 conn.Close();
                 string query1 = "select Location3 from  DepotLocation_Master  WHERE  DCode = @DCode  ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand comm1 = new System.Data.SqlClient.SqlCommand(query1, conn);
-                comm1.Parameters.AddWithValue("@DCode", custname);
+                comm1.Parameters.AddWithValue("@DCode", depotcode);
                 System.Data.SqlClient.SqlDataReader read1 = comm1.ExecuteReader();
                 if (read1.Read()) {
-                    custname1 = read1["Location3"].ToString();
+                    location = read1["Location3"].ToString();
                 }
             }
             catch (System.Exception ex) {
@@ -1495,11 +1495,11 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname1;
+            return location;
         }
         public string getLocation4(string entryby) {
-            string custname = "";
-            string custname1 = "";
+            string depotcode = "";
+            string location = "";
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
             try {
                 string query = "select DeportID from  DeportUser_Mapping  WHERE  UserID = @UserID  ";
@@ -1508,16 +1508,16 @@ namespace CylinderRegisterAPI.Controllers {
                 comm.Parameters.AddWithValue("@UserID", entryby ?? "");
                 System.Data.SqlClient.SqlDataReader read = comm.ExecuteReader();
                 if (read.Read()) {
-                    custname = read["DeportID"].ToString();
+                    depotcode = read["DeportID"].ToString();
                 }
                 conn.Close();
                 string query1 = "select Location4 from  DepotLocation_Master  WHERE  DCode = @DCode  ";
                 conn.Open();
                 System.Data.SqlClient.SqlCommand comm1 = new System.Data.SqlClient.SqlCommand(query1, conn);
-                comm1.Parameters.AddWithValue("@DCode", custname);
+                comm1.Parameters.AddWithValue("@DCode", depotcode);
                 System.Data.SqlClient.SqlDataReader read1 = comm1.ExecuteReader();
                 if (read1.Read()) {
-                    custname1 = read1["Location4"].ToString();
+                    location = read1["Location4"].ToString();
                 }
             }
             catch (System.Exception ex) {
@@ -1526,7 +1526,7 @@ namespace CylinderRegisterAPI.Controllers {
             finally {
                 conn.Close();
             }
-            return custname1;
+            return location;
         }
         
     }
