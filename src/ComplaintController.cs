@@ -204,9 +204,9 @@ namespace CylinderRegisterAPI.Controllers
             string issuetype = "";
             string shortnote = "";
             string Description = "";
-            string image = "";
             string image1 = "";
             string image2 = "";
+            string image3 = "";
             try
             {
                 List<CCDetail> cCDetails = new List<CCDetail>();
@@ -232,30 +232,30 @@ namespace CylinderRegisterAPI.Controllers
                         Description = dreader["Description"].ToString();
                         if (dreader["Attachment1"].ToString() != null && dreader["Attachment1"].ToString() != "")
                         {
-                            image = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image1.jpg");
-
-                        }
-                        else
-                        {
-                            image = "";
-                        }
-                        if (dreader["Attachment2"].ToString() != null && dreader["Attachment2"].ToString() != "")
-                        {
-                            image1 = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image2.jpg");
+                            image1 = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image1.jpg");
 
                         }
                         else
                         {
                             image1 = "";
                         }
-                        if (dreader["Attachment3"].ToString() != null && dreader["Attachment3"].ToString() != "")
+                        if (dreader["Attachment2"].ToString() != null && dreader["Attachment2"].ToString() != "")
                         {
-                            image2 = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image3.jpg");
+                            image2 = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image2.jpg");
 
                         }
                         else
                         {
                             image2 = "";
+                        }
+                        if (dreader["Attachment3"].ToString() != null && dreader["Attachment3"].ToString() != "")
+                        {
+                            image3 = ("https://portal.example/GASESIMAGE/" + ticketno + "/Image3.jpg");
+
+                        }
+                        else
+                        {
+                            image3 = "";
                         }
                         response.StatusCode = "MSPLS00";
                         cCDetails.Add(new CCDetail
@@ -268,9 +268,9 @@ namespace CylinderRegisterAPI.Controllers
                             IssueType = issuetype,
                             ShortNote = shortnote,
                             IssueDesc = Description,
-                            IssueImage1 = image,
-                            IssueImage2 = image1,
-                            IssueImage3 = image2,
+                            IssueImage1 = image1,
+                            IssueImage2 = image2,
+                            IssueImage3 = image3,
                         });
 
                         response.ComplaintD = cCDetails;
@@ -290,9 +290,9 @@ namespace CylinderRegisterAPI.Controllers
                         IssueType = issuetype,
                         ShortNote = shortnote,
                         IssueDesc = Description,
-                        IssueImage1 = image,
-                        IssueImage2 = image1,
-                        IssueImage3 = image2,
+                        IssueImage1 = image1,
+                        IssueImage2 = image2,
+                        IssueImage3 = image3,
                     });
 
                     response.ComplaintD = cCDetails;
@@ -386,23 +386,22 @@ namespace CylinderRegisterAPI.Controllers
         {
             SqlConnection Con = new SqlConnection(ConnectionCon);
             string sql = "";
-            string cdate = DateTime.Today.ToShortDateString();
             sql = "SELECT year(GETDATE()) AS Years";
 
             SqlCommand cmdsql = new SqlCommand(sql, Con);
             Con.Open();
             string year = cmdsql.ExecuteScalar().ToString();
             Con.Close();
-            string x1 = "";
+            string lastticket = "";
             string y = "";
-            string par3 = ""; string newcode = x1; string x = newcode;
+            string lastyear = ""; string newcode = lastticket;
             try
 
             {
                 sql = "SELECT max(TicketNo) from Complaint_Master";
                 SqlCommand cmd = new SqlCommand(sql, Con);
                 Con.Open();
-                x1 = cmd.ExecuteScalar().ToString();
+                lastticket = cmd.ExecuteScalar().ToString();
                 Con.Close();
 
 
@@ -414,15 +413,14 @@ namespace CylinderRegisterAPI.Controllers
             }
             try
             {
-                newcode = x1.Substring(8, x1.Length - 8);
-                par3 = x1.Substring(8, 4);
-                x = x1.Substring(0, 4);
+                newcode = lastticket.Substring(8, lastticket.Length - 8);
+                lastyear = lastticket.Substring(8, 4);
 
             }
             catch
             {
             }
-            if (par3 == year)
+            if (lastyear == year)
             {
                 y = (Convert.ToInt32(newcode) + 1).ToString();
 
@@ -570,7 +568,7 @@ namespace CylinderRegisterAPI.Controllers
 
             // Convert byte[] to Image
             ms.Write(imageBytes, 0, imageBytes.Length);
-            var concatenate = System.Drawing.Image.FromStream(ms, true);
+            var image = System.Drawing.Image.FromStream(ms, true);
 
             string folderpath = System.IO.Path.Combine(ConfigurationManager.AppSettings["ComplaintImagesFolder"], ticketno);
             var checkfolder = System.IO.Directory.Exists(folderpath);
@@ -593,8 +591,8 @@ namespace CylinderRegisterAPI.Controllers
             string path = System.IO.Path.Combine(folderpath, imagename);
 
             // Save the Image in JPEG Format  
-            concatenate.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
-            concatenate.Dispose();
+            image.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+            image.Dispose();
         }
         public string getCustomerName(string userid)
         {

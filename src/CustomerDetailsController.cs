@@ -124,8 +124,8 @@ namespace CylinderRegisterAPI.Controllers
             string lotno = "";
             string comodity = "";
             string delstatus = "";
-            string galtetra = "";
-            string customer = "";
+            string galtetraqty = "";
+            string custqty = "";
 
 
             try
@@ -156,8 +156,8 @@ namespace CylinderRegisterAPI.Controllers
                         lotno = dreader["LotNo"].ToString();
                         comodity = dreader["Comodity"].ToString();
                         delstatus = dreader["DeliverStatus"].ToString();
-                        galtetra = dreader["GaltetraQty"].ToString();
-                        customer = dreader["CustQty"].ToString();
+                        galtetraqty = dreader["GaltetraQty"].ToString();
+                        custqty = dreader["CustQty"].ToString();
                         response.StatusCode = "MSPLE00";
 
                         planDetails.Add(new PlanDetail
@@ -165,8 +165,8 @@ namespace CylinderRegisterAPI.Controllers
                             OrderID = deliveryorderid,
                             SlotNo = lotno,
                             MaterialType = comodity,
-                            GaltetraQty = galtetra,
-                            CustQty = customer,
+                            GaltetraQty = galtetraqty,
+                            CustQty = custqty,
                             Status = delstatus
 
 
@@ -184,8 +184,8 @@ namespace CylinderRegisterAPI.Controllers
                         OrderID = deliveryorderid,
                         SlotNo = lotno,
                         MaterialType = comodity,
-                        GaltetraQty = galtetra,
-                        CustQty = customer,
+                        GaltetraQty = galtetraqty,
+                        CustQty = custqty,
                         Status = delstatus
 
 
